@@ -1,0 +1,372 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Threading;
+using System.Windows;
+namespace Analytics
+{
+    /// <summary>
+    /// A name/value record. ReadFrom must read fields in the same order WriteTo writes them: name
+    /// first, then value.
+    /// </summary>
+    internal class StringParameter : Parameter2
+    {
+        string name;
+        public string Name
+        {
+            get { return name; }
+            set { name = value; }
+        }
+        
+        string value;
+        public string Value
+        {
+            get { return value; }
+            set { this.value = value; }
+        }
+
+        public StringParameter()
+        {
+            this.Name = null;
+            this.Value = null;
+        }
+        #region Parameter2 Members
+
+        public void ReadFrom(BinaryDataReader bb)
+        {
+            Name = bb.ReadString();
+            Value = bb.ReadString();
+        }
+
+        #endregion
+        #region Parameter2 Members
+
+        public void WriteTo(BinaryDataWriter stream)
+        {
+            stream.Write(Name);
+            stream.Write(Value);
+        }
+
+        #endregion
+    }
+    internal class LocationParameter : Parameter2
+    {
+        double latitude;
+        public double Latitude
+        {
+            get { return latitude; }
+            set { latitude = value; }
+        }
+        double longitude;
+        public double Longitude
+        {
+            get { return longitude; }
+            set { longitude = value; }
+        }
+        float accuracy;
+        public float Accuracy
+        {
+            get { return accuracy; }
+            set { accuracy = value; }
+        }
+        public LocationParameter()
+        {
+        }
+        public LocationParameter(double latitude, double longitude, float accuracy)
+        {
+            this.Latitude = latitude;
+            this.Longitude = longitude;
+            this.Accuracy = accuracy;
+        }
+        #region Parameter2 Members
+
+        /// <summary>
+        /// Reads two doubles and then a single in the order WriteTo writes them. Changing one side
+        /// without the other garbles every record after this one.
+        /// </summary>
+        public void ReadFrom(BinaryDataReader bb)
+        {
+            Latitude = bb.ReadDouble();
+            Longitude = bb.ReadDouble();
+            Accuracy = bb.ReadSingle();
+        }
+
+        #endregion
+        #region Parameter2 Members
+
+        public void WriteTo(BinaryDataWriter stream)
+        {
+            stream.Write(Latitude);
+            stream.Write(Longitude);
+            stream.Write(Accuracy);
+        }
+
+        #endregion
+    }
+    /// <summary>
+    /// Single process-wide instance that tracks the current session. Every state change runs under
+    /// lock(this).
+    /// </summary>
+    internal class SessionManager
+    {
+        private SessionInfo currentSession;
+
+        #region singleton 
+        private SessionManager(){
+            currentSession = new SessionInfo();
+        }
+        private static readonly SessionManager theInstance = new SessionManager();
+
+        public static SessionManager Instance { get { return theInstance; } }
+        #endregion
+
+        public SessionInfo CurrentSession { get { return currentSession; } }
+
+        public void Resume()
+        {
+            lock(this){
+                // Three cases are handled in turn. The settings already point at the in-memory
+                // session, so nothing happens. A stored session ended recently enough to reopen.
+                // Otherwise a new session starts.
+                if (!String.IsNullOrEmpty(SessionSettings.sessionId))
+                {
+                    if (SessionSettings.sessionId.Equals(currentSession.SessionId))
+                    {
+                        return;
+                    }
+                    else if (checkResumeSessionInMemory())
+                    {
+                        return;
+                    }
+                }
+                runSessionEvent(SessionEvent.Start);
+            }
+            // Set only on the first run, when LastSessionTime is still MinValue. After that, later
+            // sessions leave it unchanged.
+            if (SessionSettings.LastSessionTime == DateTime.MinValue)
+            {
+                SessionSettings.LastSessionTime = currentSession.StartTime;
+                DebugLogger.writeLog("Last Session Time" + SessionSettings.LastSessionTime);
+            }
+        }
+
+        public void Pause()
+        {
+            runSessionEvent(SessionEvent.Pause);
+        }
+
+        public void End()
+        {
+            runSessionEvent(SessionEvent.End);
+        }
+
+        //Methods
+        private bool checkResumeSessionInMemory()
+        {
+            lock(this){
+                if (!String.IsNullOrEmpty(SessionSettings.sessionId))
+                {
+                    SessionInfo memSession = SessionStore.LoadLatest();
+                    DebugLogger.writeLog("--checkResumeSessionInMemory ");
+                    if (memSession != null)
+                    {
+                        DebugLogger.writeLog(StringTable.Get(3009) + SessionSettings.continueSessionMillis + StringTable.Get(3056) + memSession.EndTime + StringTable.Get(3099) + DateTime.Now);
+                    }
+                    // Only the newest stored session can be reopened, and only if its id matches
+                    // the one saved in settings. A continueSessionMillis of 0 or less turns
+                    // resuming off.
+                    if (memSession != null && SessionSettings.sessionId.Equals(memSession.SessionId)
+                        && SessionSettings.continueSessionMillis > 0)
+                    {
+                        DateTime now = DateTime.Now;
+                        // resume previous session               
+                        if ((now.Subtract(memSession.EndTime) < (new TimeSpan(0, 0, SessionSettings.continueSessionMillis))))
+                        {
+                            DebugLogger.writeLog("--Resume Session");
+                            this.currentSession = memSession;
+                            // The gap since the stored end time is added to the pause total. For
+                            // example, a session ended 4 s ago gets 4000 ms more PauseTime, so the
+                            // time away is not counted as active use.
+                            this.currentSession.PauseTime = this.currentSession.PauseTime + (long)DateTime.Now.Subtract(this.currentSession.EndTime).TotalMilliseconds;
+                            return true;
+                        }
+                    }
+                }
+                return false;
+            }
+        }
+        private void runSessionEvent(SessionEvent sessionEvent)
+        {
+            lock (this)
+            {
+                // The outgoing session is saved only if it is the one the settings point at. This
+                // keeps a session that was already ended from being written a second time.
+                if (!String.IsNullOrEmpty(SessionSettings.sessionId))
+                {
+                    if (SessionSettings.sessionId.Equals(currentSession.SessionId))
+                    {
+                        DebugLogger.writeLog("Save Session   " + currentSession.SessionId);
+                        currentSession.EndTime = DateTime.Now;
+                        SessionStore.SaveSession(currentSession);
+                    }
+                }
+                // Pause and End both replace the current session with a new one. After a Pause,
+                // only Resume can bring back the saved record.
+                currentSession = new SessionInfo();
+                if (SessionEvent.Start == sessionEvent)
+                {
+                    // Network type is looked up on a background thread so Start does not block. It
+                    // writes to CurrentSession whenever it finishes, without taking the lock.
+                    Thread thread = new Thread(new ThreadStart(theInstance.updateNetworkStatus));
+                    thread.Start();
+                    SessionSettings.sessionId = currentSession.SessionId;
+                    SessionSettings.continueSessionMillis = 10;
+                    DebugLogger.writeLog("Cookie session id:" + currentSession.SessionId);
+                }
+                else if (SessionEvent.End == sessionEvent)
+                {
+                    // Clearing the id makes the next Resume start a new session instead of
+                    // reopening this one.
+                    SessionSettings.sessionId = "";
+                    DebugLogger.writeLog("Cookie session id:");
+                }
+                else
+                {
+                    DebugLogger.writeLog("Do nothing");
+                }
+            }
+        }
+        private void updateNetworkStatus()
+        {
+            theInstance.CurrentSession.NetworkStatus = NetworkConnectionResolver.GetConnectionType();
+        }
+        private enum SessionEvent
+        {
+            Start, Pause, End
+        }
+        
+    }
+    /// <summary>
+    /// A named counter. Its field order on the wire is the name and then a 32-bit count.
+    /// </summary>
+    internal class CountParameter : Parameter2
+    {
+        string name;
+        public string Name
+        {
+            get { return name; }
+            set { name = value; }
+        }
+        int count;
+        public int Count
+        {
+            get { return count; }
+            set { count = value; }
+        }
+
+        public CountParameter()
+        {
+        }
+        
+        #region Parameter2 Members
+
+        public void ReadFrom(BinaryDataReader bb)
+        {
+            Name = bb.ReadString();
+            Count = bb.ReadInt32();
+        }
+
+        #endregion
+        #region Parameter2 Members
+
+        public void WriteTo(BinaryDataWriter stream)
+        {
+            stream.Write(Name);
+            stream.Write(Count);
+        }
+
+        #endregion
+    }
+    /// <summary>
+    /// Keeps one store file per session, named by session id. The private constructor creates the
+    /// store when the class is first used.
+    /// </summary>
+    internal class SessionStore
+    {
+        public const string StoreName = "Flurry";
+
+        private SessionStore() 
+        {
+            Storage.CreateStore(StoreName);
+        }
+
+        private static readonly SessionStore theInstance = new SessionStore();
+
+        public static List<SessionInfo> ReadSessions()
+        {
+            return Storage.GetAllStoreFiles<SessionInfo>(StoreName, "");
+        }
+
+        /// <summary>
+        /// Treats the last name in the file listing as the newest session, so this depends on the
+        /// order the storage listing returns.
+        /// </summary>
+        public static SessionInfo LoadLatest()
+        {
+            string[] df = Storage.GetAllStoreFileNames(StoreName, "");
+            if (df.Count() > 0)
+            {
+                DebugLogger.writeLog("Session File:" + df[df.Count() - 1]);
+                return Storage.GetFromStore<SessionInfo>(StoreName, df[df.Count() - 1]);
+            }
+            return null;
+        }
+        public static void SaveSession(SessionInfo session)
+        {
+            // This overwrites any EndTime the caller set, so the saved end time is always the
+            // moment of saving.
+            session.EndTime = DateTime.Now;
+            Storage.WriteToStore(StoreName, session.SessionId, session);
+            removeAllExpiredSessionFiles();
+        }
+        public static void DeleteSession(String sessionId)
+        {
+            DebugLogger.writeLog("--Delete Session " + sessionId);
+            Storage.RemoveFromStore(StoreName, sessionId);
+        }
+        public static List<SessionInfo> LoadSessions()
+        {
+            List<SessionInfo> sessionObjects = new List<SessionInfo>();
+            string[] sessionFiles = Storage.GetAllStoreFileNames(StoreName, "");
+            foreach (string f in sessionFiles)
+            {
+                byte[] data = Storage.GetBytesFromStore(StoreName, f);
+                sessionObjects.Add(Storage.ConvertBytesToObject<SessionInfo>(data));
+            }
+            return sessionObjects;
+        }
+        /// <summary>
+        /// Keeps at most MaxSessionNumber files by deleting from the front of the listing, on the
+        /// same assumption that earlier names are older. For example, with 12 files and a limit of
+        /// 10, the first 2 are removed.
+        /// </summary>
+        private static void removeAllExpiredSessionFiles()
+        {
+            lock (typeof(SessionStore))
+            {
+                 string[] sessionFiles= Storage.GetAllStoreFileNames(StoreName, "");
+                if (sessionFiles.Length > SessionSettings.MaxSessionNumber)
+                {
+                    // delete Old Sessions
+                    for (int i = 0; i < (sessionFiles.Length - SessionSettings.MaxSessionNumber); i++)
+                    {
+                        DebugLogger.writeLog("--delete Expired Session Files:" + sessionFiles[i]);
+                        Storage.RemoveFromStore(StoreName, sessionFiles[i]);
+                    }
+                }
+            }
+
+        }
+    }
+}

@@ -1,0 +1,166 @@
+namespace Analytics
+{
+    using System;
+    using System.Collections.Generic;
+    using System.IO;
+    using System.Linq;
+    using System.Net;
+    using System.Threading;
+
+    /// <summary>
+    /// Single shared instance; the lock on it keeps sends and response handling from overlapping.
+    /// </summary>
+    internal class ReportUploader
+    {
+        private IEnumerable<string> pendingSessionIds;
+        private readonly TimeSpan retryInterval = new TimeSpan(0, 3, 0);
+        private DateTime lastUploadTime = DateTime.MinValue;
+
+        private ReportUploader()
+        {
+        }
+
+        private static readonly ReportUploader instance = new ReportUploader();
+
+        public static ReportUploader Instance
+        {
+            get
+            {
+                return instance;
+            }
+        }
+
+        public void SendAfterDelay()
+        {
+            if (AgentConfig.UploadDelaySeconds > 0)
+            {
+                AgentLog.Log(ResourceStrings.Get(0x569) + AgentConfig.UploadDelaySeconds);
+                // The setting is in seconds, so 5 gives a 5000 ms sleep on the calling thread
+                // before sending.
+                Thread.Sleep(AgentConfig.UploadDelaySeconds * 0x3e8);
+            }
+            this.SendReports();
+        }
+
+        public void SendReports()
+        {
+            AgentLog.Log(ResourceStrings.Get(0x596));
+            lock (this)
+            {
+                // A send is skipped while a previous one began within the last three minutes and
+                // no response has reset the timestamp.
+                if ((this.lastUploadTime != DateTime.MinValue) && (DateTime.Now.Subtract(this.lastUploadTime) <= this.retryInterval))
+                {
+                    AgentLog.Log(ResourceStrings.Get(0x729));
+                }
+                else
+                {
+                    try
+                    {
+                        List<SessionInfo> list = this.GetSessionsToSend();
+                        if ((list != null) && (list.Count > 0))
+                        {
+                            AgentLog.Log(ResourceStrings.Get(0x5bd) + list.Count);
+                            // Deferred query over the list; it is read again when logging and when
+                            // deleting after success.
+                            this.pendingSessionIds = list.Select<SessionInfo, string>(session => session.SessionId);
+                            // The last session read is taken as the most recent and supplies the
+                            // app version.
+                            SessionInfo latestSession = list[list.Count - 1];
+                            // Uses the live session's start time only when it matches the
+                            // configured current session id.
+                            DateTime startTime = (SessionManager.Instance.CurrentSession.SessionId.Equals(AgentConfig.CurrentSessionId) ? SessionManager.Instance.CurrentSession.StartTime : latestSession.StartTime);
+                            List<StringParameter> properties = CollectDeviceProperties();
+                            ReportPayload payload = new ReportPayload(AgentConfig.ApiKey, latestSession.AppVersion, startTime, properties, list);
+                            AgentLog.Log(ResourceStrings.Get(0x5e0) + latestSession.SessionId);
+                            DataUploader uploader = new DataUploader();
+                            MemoryStream ms = new MemoryStream();
+                            payload.WriteTo(new BinaryDataWriter(ms));
+                            AgentLog.Log(ResourceStrings.Get(0x5f9) + ms.Length + ResourceStrings.Get(0x65e) + string.Join(ResourceStrings.Get(0x675), this.pendingSessionIds.ToArray<string>()));
+                            // The timestamp is set before the request so a slow or failed upload
+                            // still blocks a resend for three minutes.
+                            this.lastUploadTime = DateTime.Now;
+                            uploader.Upload(new Uri(ResourceStrings.Get(0x678), UriKind.Absolute), ms.ToArray(), new DataUploader.UploadCallback(this.HandleResponse));
+                        }
+                        AgentLog.Log(ResourceStrings.Get(0x6b3));
+                    }
+                    catch (Exception exception)
+                    {
+                        AgentLog.Log(AgentLog.LogLevel.Error, ResourceStrings.Get(0x6d6) + exception.StackTrace);
+                    }
+                }
+            }
+        }
+
+        private List<SessionInfo> GetSessionsToSend()
+        {
+            // The configured current session is left out, so a session still in progress is not
+            // uploaded or deleted.
+            List<SessionInfo> list = SessionStore.ReadSessions();
+            if (((list != null) && (list.Count > 0)) && !string.IsNullOrEmpty(AgentConfig.CurrentSessionId))
+            {
+                list = (from session in list
+                    where !session.SessionId.Equals(AgentConfig.CurrentSessionId)
+                    select session).ToList<SessionInfo>();
+            }
+            return list;
+        }
+
+        public void HandleResponse(HttpWebResponse response)
+        {
+            lock (this)
+            {
+                // Any response, even null or an error, clears the throttle so the next SendReports
+                // call can try again.
+                this.lastUploadTime = DateTime.MinValue;
+                AgentLog.Log((response != null) ? (ResourceStrings.Get(0x7a6) + response.StatusCode.ToString()) : ResourceStrings.Get(0x7cf));
+                // Stored sessions are deleted only on HTTP 200; any other outcome keeps them for a
+                // later upload.
+                if (((response != null) && (response.StatusCode == HttpStatusCode.OK)) && (this.pendingSessionIds != null))
+                {
+                    AgentLog.Log(ResourceStrings.Get(0x7f2));
+                    foreach (string str in this.pendingSessionIds)
+                    {
+                        SessionStore.DeleteSession(str);
+                    }
+                }
+            }
+        }
+
+        private static List<StringParameter> CollectDeviceProperties()
+        {
+            List<StringParameter> parameters = new List<StringParameter>();
+            AddDeviceProperty(parameters, ResourceStrings.Get(0x825));
+            AddDeviceProperty(parameters, ResourceStrings.Get(0x84a));
+            AddDeviceProperty(parameters, ResourceStrings.Get(0x85f));
+            AddDeviceProperty(parameters, ResourceStrings.Get(0x88a));
+            AddDeviceProperty(parameters, ResourceStrings.Get(0x8b5));
+            AddDeviceProperty(parameters, ResourceStrings.Get(0x8d8));
+            AddDeviceProperty(parameters, ResourceStrings.Get(0x913));
+            // The last entry comes from the user property store rather than the device store.
+            AddUserProperty(parameters, ResourceStrings.Get(0xd0));
+            return parameters;
+        }
+
+        /// <summary>
+        /// Properties the device does not report are left out, so the list length can vary.
+        /// </summary>
+        private static void AddDeviceProperty(List<StringParameter> parameters, string name)
+        {
+            StringParameter parameter;
+            if (ExtendedPropertyReader.TryGetDeviceProperty(name, out parameter))
+            {
+                parameters.Add(parameter);
+            }
+        }
+
+        private static void AddUserProperty(List<StringParameter> parameters, string name)
+        {
+            StringParameter parameter;
+            if (ExtendedPropertyReader.TryGetUserProperty(name, out parameter))
+            {
+                parameters.Add(parameter);
+            }
+        }
+    }
+}
