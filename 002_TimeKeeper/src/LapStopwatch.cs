@@ -1,6 +1,6 @@
 using System;
 using System.Diagnostics;
-using Codeplex.Reactive;
+using Reactive.Bindings;
 
 namespace TimeKeeper
 {

@@ -1,6 +1,6 @@
 using System;
-using Codeplex.Reactive;
-using Codeplex.Reactive.Extensions;
+using Reactive.Bindings;
+using Reactive.Bindings.Extensions;
 using Microsoft.Phone.Reactive;
 using Microsoft.Practices.Prism.Interactivity.InteractionRequest;
 

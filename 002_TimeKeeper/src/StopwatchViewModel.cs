@@ -1,8 +1,8 @@
 using System;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
-using Codeplex.Reactive;
-using Codeplex.Reactive.Extensions;
+using Reactive.Bindings;
+using Reactive.Bindings.Extensions;
 using Microsoft.Phone.Reactive;
 
 namespace TimeKeeper
@@ -42,11 +42,11 @@ namespace TimeKeeper
       // Raises CollectionChanged once so CanLap gets its first value.
       LapTimeHistory.Clear(); // Design Time への対策
 
-      // Start is allowed only while stopped; Stop and Lap only while running; Reset only after a
-      // stop.
+      // Start is allowed only while stopped; Stop only while running; Lap while CanLap; Reset only
+      // after a stop.
       StartCommand = IsRunning.Select(value => !value).ToReactiveCommand(initialValue: true);
       StopCommand = IsRunning.ToReactiveCommand(initialValue: true);
-      LapCommand = IsRunning.ToReactiveCommand(initialValue: true);
+      LapCommand = CanLap.ToReactiveCommand(initialValue: true);
       ResetCommand = CanReset.ToReactiveCommand(initialValue: true);
 
       StartCommand.Subscribe(_ => OnStartExecute());

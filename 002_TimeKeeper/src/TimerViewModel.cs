@@ -1,7 +1,7 @@
 using System;
 using System.Xml.Linq;
-using Codeplex.Reactive;
-using Codeplex.Reactive.Extensions;
+using Reactive.Bindings;
+using Reactive.Bindings.Extensions;
 using Microsoft.Phone.Reactive;
 
 namespace TimeKeeper
@@ -34,8 +34,8 @@ namespace TimeKeeper
       MaxDuration = new ReactiveProperty<TimeSpan>(max, ReactivePropertyMode.DistinctUntilChanged);
       timer = new CountdownTimer();
 
-      // Both commands follow IsRunning, so Start is enabled only while running, the same as Stop.
-      StartCommand = IsRunning.ToReactiveCommand(initialValue: true);
+      // Start is enabled only while stopped, Stop only while running.
+      StartCommand = IsRunning.Select(value => !value).ToReactiveCommand(initialValue: true);
       StopCommand = IsRunning.ToReactiveCommand(initialValue: true);
 
       StartCommand.Subscribe(_ => timer.Start());

@@ -12,17 +12,17 @@ namespace Analytics
         private const int MaxSessionIdLength = 0xff;
         private const int MaxEvents = 10;
         private string sessionId;
-        private List<SessionEvent> events;
+        private List<EventParam> events;
         private DateTime sessionStartTime;
         private DateTime startTime;
         private DateTime endTime;
         private bool timed;
 
-        public AppSession() : this("", false, new List<SessionEvent>())
+        public AppSession() : this("", false, new List<EventParam>())
         {
         }
 
-        public AppSession(string sessionId, bool timed, List<SessionEvent> events)
+        public AppSession(string sessionId, bool timed, List<EventParam> events)
         {
             this.SessionStartTime = DateTime.MinValue;
             this.StartTime = DateTime.Now;
@@ -31,7 +31,7 @@ namespace Analytics
             this.EndTime = timed ? DateTime.MinValue : this.StartTime;
             this.SessionId = sessionId;
             this.Timed = timed;
-            this.Events = events ?? new List<SessionEvent>();
+            this.Events = events ?? new List<EventParam>();
         }
 
         public DateTime SessionStartTime
@@ -94,7 +94,7 @@ namespace Analytics
             }
         }
 
-        public List<SessionEvent> Events
+        public List<EventParam> Events
         {
             get => 
                 this.events;
@@ -102,7 +102,7 @@ namespace Analytics
             {
                 // A null list becomes empty, and entries past the tenth are dropped from the given
                 // list itself.
-                this.events = value ?? new List<SessionEvent>();
+                this.events = value ?? new List<EventParam>();
                 if (this.events.Count > MaxEvents)
                 {
                     this.events.RemoveRange(MaxEvents, this.events.Count - MaxEvents);
@@ -113,7 +113,7 @@ namespace Analytics
         public void ReadFrom(BinaryDataReader reader)
         {
             this.SessionId = reader.ReadString();
-            this.Events = reader.ReadList<SessionEvent>();
+            this.Events = reader.ReadList<EventParam>();
             // Offsets are applied in UTC and converted back to local time, so a stored 1500 means
             // 1.5 s after SessionStartTime.
             this.StartTime = this.SessionStartTime.ToUniversalTime().Add(TimeSpan.FromMilliseconds((double) reader.ReadInt64())).ToLocalTime();

@@ -28,7 +28,7 @@ namespace Analytics
         /// <param name="FinishCallBack">Called after posting results are available.</param>
         public void Upload(Uri url, byte[] postData, UploadCallback FinishCallBack)
         {
-            DebugLogger.writeLog("POST " + url.AbsoluteUri + " Postdata length:" + postData.Length);
+            DebugLogger.Log("POST " + url.AbsoluteUri + " Postdata length:" + postData.Length);
             PostData = postData;
             this.FinishCallBack = FinishCallBack;
             //create http web request
@@ -42,7 +42,7 @@ namespace Analytics
 
         private void ReadCallback(IAsyncResult asynchronousResult)
         {
-            DebugLogger.writeLog("ReadCallback");
+            DebugLogger.Log("ReadCallback");
             HttpWebRequest request = (HttpWebRequest)asynchronousResult.AsyncState;
             Stream postStream = request.EndGetRequestStream(asynchronousResult);
 
@@ -51,13 +51,13 @@ namespace Analytics
             BinaryWriter writer = new BinaryWriter(postStream);
             writer.Write(PostData);
             writer.Close();
-            DebugLogger.writeLog("BeginGetResponse");
+            DebugLogger.Log("BeginGetResponse");
             request.BeginGetResponse(new AsyncCallback(ResponseCallback), request);
         }
 
         private void ResponseCallback(IAsyncResult asynchronousResult)
         {
-            DebugLogger.writeLog("ResponseCallback");
+            DebugLogger.Log("ResponseCallback");
             HttpWebRequest req = asynchronousResult.AsyncState as HttpWebRequest;
 
             // resp stays null if EndGetResponse throws, and a non-OK status usually comes back as
@@ -69,24 +69,24 @@ namespace Analytics
                 if (resp != null
                      && resp.StatusCode == HttpStatusCode.OK)
                 {
-                    DebugLogger.writeLog("BeginGetResponse request ok");
+                    DebugLogger.Log("BeginGetResponse request ok");
                 }
                 else
                 {
-                    DebugLogger.writeLog("BeginGetResponse request error.  response code : " + ((resp == null) ? "" : resp.StatusCode.ToString()) + "  " + ((resp == null) ? "" : resp.ToString()));
+                    DebugLogger.Log("BeginGetResponse request error.  response code : " + ((resp == null) ? "" : resp.StatusCode.ToString()) + "  " + ((resp == null) ? "" : resp.ToString()));
                 }
             }
             catch (WebException wex)
             {
-                DebugLogger.writeLog("Post data Error occur!" + wex.StackTrace);
+                DebugLogger.Log("Post data Error occur!" + wex.StackTrace);
             }
             catch (Exception ex)
             {
-                DebugLogger.writeLog("Post data Error occur!" + ex.StackTrace);
+                DebugLogger.Log("Post data Error occur!" + ex.StackTrace);
             }
             // Runs on the success path and on both failure paths, so the caller always gets
             // exactly one callback per upload, on a background thread.
-            DebugLogger.writeLog("Do callback");
+            DebugLogger.Log("Do callback");
             FinishCallBack(resp);
         }
 

@@ -16,13 +16,15 @@ namespace Analytics
         public enum LogLevel
         {
             /// <summary>
-            /// Declared order gives None = 0, Info = 1, Verbose = 2.
+            /// Declared order gives None = 0, Info = 1, Verbose = 2, Error = 3.
             /// </summary>
             None,
 
             Info,
 
-            Verbose
+            Verbose,
+
+            Error
         };
 
         /// <summary>
@@ -46,6 +48,11 @@ namespace Analytics
         private static readonly int logLimit = 5000;
 
         /// <summary>
+        /// Off until SetLoggingEnabled turns it on.
+        /// </summary>
+        private static bool loggingEnabled = false;
+
+        /// <summary>
         /// Log a debug message with the default log level
         /// </summary>
         /// <param name="message">the message to log</param>
@@ -63,6 +70,16 @@ namespace Analytics
         public static void Log(LogLevel level, 
             string message)
         {
+            if (!loggingEnabled && !forceDebug)
+            {
+                return;
+            }
+            // Messages longer than logLimit characters are cut to it.
+            if (message != null && message.Length > logLimit)
+            {
+                message = message.Substring(0, logLimit);
+            }
+            Debug.WriteLine(LogPrefix + GetInvocationInfo() + " " + level + ": " + message);
         }
           
         /// <summary>
@@ -82,6 +99,8 @@ namespace Analytics
         /// <param name="message">what we should report</param>
         public static void SetLoggingEnabled(bool enabled, string message)
         {
+            loggingEnabled = enabled;
+            Log(message);
         }
 
         /// <summary>

@@ -8,7 +8,7 @@ namespace Analytics
     /// reads / writes name value pairs
     /// </summary>
     internal class EventParam : Parameter,
-        Parameter2
+        IBinarySerializable
     {
         //parameterless since we don't have reflection
         //this is for serialization

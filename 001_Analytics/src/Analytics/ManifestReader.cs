@@ -12,12 +12,12 @@ namespace Analytics
         public static string ReadAppVersion()
         {
             // Returns null when the manifest has no matching element.
-            return getAttributeValue(StringTable.Get(1269));
+            return getAttributeValue(StringTable.ReadString(1269));
         }
 
         private static string getAttributeValue(string attributeName)
         {
-            XDocument document = XDocument.Load(StringTable.Get(1284));
+            XDocument document = XDocument.Load(StringTable.ReadString(1284));
 
             if (document != null)
             {
@@ -26,7 +26,7 @@ namespace Analytics
                 using (XmlReader reader = document.CreateReader())
                 {
                     // get to the first node 
-                    bool found = reader.ReadToDescendant(StringTable.Get(1319));
+                    bool found = reader.ReadToDescendant(StringTable.ReadString(1319));
 
                     // element exists? 
                     if (!reader.IsStartElement())
@@ -34,7 +34,7 @@ namespace Analytics
                         // throwOnMissing is always false, so a missing element makes the method
                         // return null instead of throwing.
                         if (throwOnMissing)
-                            throw new FormatException(StringTable.Get(1326));
+                            throw new FormatException(StringTable.ReadString(1326));
                         else
                             return null;
                     }

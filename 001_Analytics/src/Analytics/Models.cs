@@ -10,7 +10,7 @@ namespace Analytics
     /// A name/value record. ReadFrom must read fields in the same order WriteTo writes them: name
     /// first, then value.
     /// </summary>
-    internal class StringParameter : Parameter2
+    internal class StringParameter : IBinarySerializable
     {
         string name;
         public string Name
@@ -50,7 +50,7 @@ namespace Analytics
 
         #endregion
     }
-    internal class LocationParameter : Parameter2
+    internal class LocationParameter : IBinarySerializable
     {
         double latitude;
         public double Latitude
@@ -147,7 +147,7 @@ namespace Analytics
             if (SessionSettings.LastSessionTime == DateTime.MinValue)
             {
                 SessionSettings.LastSessionTime = currentSession.StartTime;
-                DebugLogger.writeLog("Last Session Time" + SessionSettings.LastSessionTime);
+                DebugLogger.Log("Last Session Time" + SessionSettings.LastSessionTime);
             }
         }
 
@@ -168,10 +168,10 @@ namespace Analytics
                 if (!String.IsNullOrEmpty(SessionSettings.sessionId))
                 {
                     SessionInfo memSession = SessionStore.LoadLatest();
-                    DebugLogger.writeLog("--checkResumeSessionInMemory ");
+                    DebugLogger.Log("--checkResumeSessionInMemory ");
                     if (memSession != null)
                     {
-                        DebugLogger.writeLog(StringTable.Get(3009) + SessionSettings.continueSessionMillis + StringTable.Get(3056) + memSession.EndTime + StringTable.Get(3099) + DateTime.Now);
+                        DebugLogger.Log(StringTable.ReadString(3009) + SessionSettings.continueSessionMillis + StringTable.ReadString(3056) + memSession.EndTime + StringTable.ReadString(3099) + DateTime.Now);
                     }
                     // Only the newest stored session can be reopened, and only if its id matches
                     // the one saved in settings. A continueSessionMillis of 0 or less turns
@@ -183,7 +183,7 @@ namespace Analytics
                         // resume previous session               
                         if ((now.Subtract(memSession.EndTime) < (new TimeSpan(0, 0, SessionSettings.continueSessionMillis))))
                         {
-                            DebugLogger.writeLog("--Resume Session");
+                            DebugLogger.Log("--Resume Session");
                             this.currentSession = memSession;
                             // The gap since the stored end time is added to the pause total. For
                             // example, a session ended 4 s ago gets 4000 ms more PauseTime, so the
@@ -206,7 +206,7 @@ namespace Analytics
                 {
                     if (SessionSettings.sessionId.Equals(currentSession.SessionId))
                     {
-                        DebugLogger.writeLog("Save Session   " + currentSession.SessionId);
+                        DebugLogger.Log("Save Session   " + currentSession.SessionId);
                         currentSession.EndTime = DateTime.Now;
                         SessionStore.SaveSession(currentSession);
                     }
@@ -221,19 +221,18 @@ namespace Analytics
                     Thread thread = new Thread(new ThreadStart(theInstance.updateNetworkStatus));
                     thread.Start();
                     SessionSettings.sessionId = currentSession.SessionId;
-                    SessionSettings.continueSessionMillis = 10;
-                    DebugLogger.writeLog("Cookie session id:" + currentSession.SessionId);
+                    DebugLogger.Log("Cookie session id:" + currentSession.SessionId);
                 }
                 else if (SessionEvent.End == sessionEvent)
                 {
                     // Clearing the id makes the next Resume start a new session instead of
                     // reopening this one.
                     SessionSettings.sessionId = "";
-                    DebugLogger.writeLog("Cookie session id:");
+                    DebugLogger.Log("Cookie session id:");
                 }
                 else
                 {
-                    DebugLogger.writeLog("Do nothing");
+                    DebugLogger.Log("Do nothing");
                 }
             }
         }
@@ -250,7 +249,7 @@ namespace Analytics
     /// <summary>
     /// A named counter. Its field order on the wire is the name and then a 32-bit count.
     /// </summary>
-    internal class CountParameter : Parameter2
+    internal class CountParameter : IBinarySerializable
     {
         string name;
         public string Name
@@ -290,7 +289,8 @@ namespace Analytics
     }
     /// <summary>
     /// Keeps one store file per session, named by session id. The private constructor creates the
-    /// store when the class is first used.
+    /// store when the class is first used: the static constructor makes the first call of any
+    /// member run the field initializer.
     /// </summary>
     internal class SessionStore
     {
@@ -302,6 +302,8 @@ namespace Analytics
         }
 
         private static readonly SessionStore theInstance = new SessionStore();
+
+        static SessionStore() { }
 
         public static List<SessionInfo> ReadSessions()
         {
@@ -317,7 +319,7 @@ namespace Analytics
             string[] df = Storage.GetAllStoreFileNames(StoreName, "");
             if (df.Count() > 0)
             {
-                DebugLogger.writeLog("Session File:" + df[df.Count() - 1]);
+                DebugLogger.Log("Session File:" + df[df.Count() - 1]);
                 return Storage.GetFromStore<SessionInfo>(StoreName, df[df.Count() - 1]);
             }
             return null;
@@ -332,7 +334,7 @@ namespace Analytics
         }
         public static void DeleteSession(String sessionId)
         {
-            DebugLogger.writeLog("--Delete Session " + sessionId);
+            DebugLogger.Log("--Delete Session " + sessionId);
             Storage.RemoveFromStore(StoreName, sessionId);
         }
         public static List<SessionInfo> LoadSessions()
@@ -361,7 +363,7 @@ namespace Analytics
                     // delete Old Sessions
                     for (int i = 0; i < (sessionFiles.Length - SessionSettings.MaxSessionNumber); i++)
                     {
-                        DebugLogger.writeLog("--delete Expired Session Files:" + sessionFiles[i]);
+                        DebugLogger.Log("--delete Expired Session Files:" + sessionFiles[i]);
                         Storage.RemoveFromStore(StoreName, sessionFiles[i]);
                     }
                 }

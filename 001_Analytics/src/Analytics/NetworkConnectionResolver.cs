@@ -6,7 +6,7 @@ namespace Analytics
     {
         public static ConnectionState GetConnectionType()
         {
-            AgentLog.Log(ResourceStrings.Get(0x948));
+            DebugLogger.Log(StringTable.ReadString(0x948));
             // Specific interface types map directly; any other type falls back to the general
             // availability check.
             switch (NetworkInterface.NetworkInterfaceType)

@@ -32,26 +32,26 @@ namespace Analytics
 
         public void SendAfterDelay()
         {
-            if (AgentConfig.UploadDelaySeconds > 0)
+            if (SessionSettings.UploadDelaySeconds > 0)
             {
-                AgentLog.Log(ResourceStrings.Get(0x569) + AgentConfig.UploadDelaySeconds);
+                DebugLogger.Log(StringTable.ReadString(0x569) + SessionSettings.UploadDelaySeconds);
                 // The setting is in seconds, so 5 gives a 5000 ms sleep on the calling thread
                 // before sending.
-                Thread.Sleep(AgentConfig.UploadDelaySeconds * 0x3e8);
+                Thread.Sleep(SessionSettings.UploadDelaySeconds * 0x3e8);
             }
             this.SendReports();
         }
 
         public void SendReports()
         {
-            AgentLog.Log(ResourceStrings.Get(0x596));
+            DebugLogger.Log(StringTable.ReadString(0x596));
             lock (this)
             {
                 // A send is skipped while a previous one began within the last three minutes and
                 // no response has reset the timestamp.
                 if ((this.lastUploadTime != DateTime.MinValue) && (DateTime.Now.Subtract(this.lastUploadTime) <= this.retryInterval))
                 {
-                    AgentLog.Log(ResourceStrings.Get(0x729));
+                    DebugLogger.Log(StringTable.ReadString(0x729));
                 }
                 else
                 {
@@ -60,7 +60,7 @@ namespace Analytics
                         List<SessionInfo> list = this.GetSessionsToSend();
                         if ((list != null) && (list.Count > 0))
                         {
-                            AgentLog.Log(ResourceStrings.Get(0x5bd) + list.Count);
+                            DebugLogger.Log(StringTable.ReadString(0x5bd) + list.Count);
                             // Deferred query over the list; it is read again when logging and when
                             // deleting after success.
                             this.pendingSessionIds = list.Select<SessionInfo, string>(session => session.SessionId);
@@ -69,24 +69,24 @@ namespace Analytics
                             SessionInfo latestSession = list[list.Count - 1];
                             // Uses the live session's start time only when it matches the
                             // configured current session id.
-                            DateTime startTime = (SessionManager.Instance.CurrentSession.SessionId.Equals(AgentConfig.CurrentSessionId) ? SessionManager.Instance.CurrentSession.StartTime : latestSession.StartTime);
+                            DateTime startTime = (SessionManager.Instance.CurrentSession.SessionId.Equals(SessionSettings.CurrentSessionId) ? SessionManager.Instance.CurrentSession.StartTime : latestSession.StartTime);
                             List<StringParameter> properties = CollectDeviceProperties();
-                            ReportPayload payload = new ReportPayload(AgentConfig.ApiKey, latestSession.AppVersion, startTime, properties, list);
-                            AgentLog.Log(ResourceStrings.Get(0x5e0) + latestSession.SessionId);
+                            SessionReport payload = new SessionReport(SessionSettings.ApiKey, latestSession.AppVersion, startTime, properties, list);
+                            DebugLogger.Log(StringTable.ReadString(0x5e0) + latestSession.SessionId);
                             DataUploader uploader = new DataUploader();
                             MemoryStream ms = new MemoryStream();
                             payload.WriteTo(new BinaryDataWriter(ms));
-                            AgentLog.Log(ResourceStrings.Get(0x5f9) + ms.Length + ResourceStrings.Get(0x65e) + string.Join(ResourceStrings.Get(0x675), this.pendingSessionIds.ToArray<string>()));
+                            DebugLogger.Log(StringTable.ReadString(0x5f9) + ms.Length + StringTable.ReadString(0x65e) + string.Join(StringTable.ReadString(0x675), this.pendingSessionIds.ToArray<string>()));
                             // The timestamp is set before the request so a slow or failed upload
                             // still blocks a resend for three minutes.
                             this.lastUploadTime = DateTime.Now;
-                            uploader.Upload(new Uri(ResourceStrings.Get(0x678), UriKind.Absolute), ms.ToArray(), new DataUploader.UploadCallback(this.HandleResponse));
+                            uploader.Upload(new Uri(StringTable.ReadString(0x678), UriKind.Absolute), ms.ToArray(), new DataUploader.UploadCallback(this.HandleResponse));
                         }
-                        AgentLog.Log(ResourceStrings.Get(0x6b3));
+                        DebugLogger.Log(StringTable.ReadString(0x6b3));
                     }
                     catch (Exception exception)
                     {
-                        AgentLog.Log(AgentLog.LogLevel.Error, ResourceStrings.Get(0x6d6) + exception.StackTrace);
+                        DebugLogger.Log(DebugLogger.LogLevel.Error, StringTable.ReadString(0x6d6) + exception.StackTrace);
                     }
                 }
             }
@@ -97,10 +97,10 @@ namespace Analytics
             // The configured current session is left out, so a session still in progress is not
             // uploaded or deleted.
             List<SessionInfo> list = SessionStore.ReadSessions();
-            if (((list != null) && (list.Count > 0)) && !string.IsNullOrEmpty(AgentConfig.CurrentSessionId))
+            if (((list != null) && (list.Count > 0)) && !string.IsNullOrEmpty(SessionSettings.CurrentSessionId))
             {
                 list = (from session in list
-                    where !session.SessionId.Equals(AgentConfig.CurrentSessionId)
+                    where !session.SessionId.Equals(SessionSettings.CurrentSessionId)
                     select session).ToList<SessionInfo>();
             }
             return list;
@@ -113,12 +113,12 @@ namespace Analytics
                 // Any response, even null or an error, clears the throttle so the next SendReports
                 // call can try again.
                 this.lastUploadTime = DateTime.MinValue;
-                AgentLog.Log((response != null) ? (ResourceStrings.Get(0x7a6) + response.StatusCode.ToString()) : ResourceStrings.Get(0x7cf));
+                DebugLogger.Log((response != null) ? (StringTable.ReadString(0x7a6) + response.StatusCode.ToString()) : StringTable.ReadString(0x7cf));
                 // Stored sessions are deleted only on HTTP 200; any other outcome keeps them for a
                 // later upload.
                 if (((response != null) && (response.StatusCode == HttpStatusCode.OK)) && (this.pendingSessionIds != null))
                 {
-                    AgentLog.Log(ResourceStrings.Get(0x7f2));
+                    DebugLogger.Log(StringTable.ReadString(0x7f2));
                     foreach (string str in this.pendingSessionIds)
                     {
                         SessionStore.DeleteSession(str);
@@ -130,15 +130,15 @@ namespace Analytics
         private static List<StringParameter> CollectDeviceProperties()
         {
             List<StringParameter> parameters = new List<StringParameter>();
-            AddDeviceProperty(parameters, ResourceStrings.Get(0x825));
-            AddDeviceProperty(parameters, ResourceStrings.Get(0x84a));
-            AddDeviceProperty(parameters, ResourceStrings.Get(0x85f));
-            AddDeviceProperty(parameters, ResourceStrings.Get(0x88a));
-            AddDeviceProperty(parameters, ResourceStrings.Get(0x8b5));
-            AddDeviceProperty(parameters, ResourceStrings.Get(0x8d8));
-            AddDeviceProperty(parameters, ResourceStrings.Get(0x913));
+            AddDeviceProperty(parameters, StringTable.ReadString(0x825));
+            AddDeviceProperty(parameters, StringTable.ReadString(0x84a));
+            AddDeviceProperty(parameters, StringTable.ReadString(0x85f));
+            AddDeviceProperty(parameters, StringTable.ReadString(0x88a));
+            AddDeviceProperty(parameters, StringTable.ReadString(0x8b5));
+            AddDeviceProperty(parameters, StringTable.ReadString(0x8d8));
+            AddDeviceProperty(parameters, StringTable.ReadString(0x913));
             // The last entry comes from the user property store rather than the device store.
-            AddUserProperty(parameters, ResourceStrings.Get(0xd0));
+            AddUserProperty(parameters, StringTable.ReadString(0xd0));
             return parameters;
         }
 

@@ -5,7 +5,7 @@ using System.Linq;
 
 namespace Analytics
 {
-    internal class SessionInfo : Parameter2
+    internal class SessionInfo : IBinarySerializable
     {
 
         #region Members
@@ -55,7 +55,7 @@ namespace Analytics
             {
                 // The start time in milliseconds is cast to int, so the value wraps. The session
                 // id depends only on StartTime.
-                return StringTable.Get(454) + (int)(StartTime.Ticks / TimeSpan.TicksPerMillisecond);
+                return StringTable.ReadString(454) + (int)(StartTime.Ticks / TimeSpan.TicksPerMillisecond);
             }
         }
 
@@ -219,7 +219,7 @@ namespace Analytics
         public SessionInfo()
         {
             //Initialize Default Values
-            DebugLogger.Log(StringTable.Get(1230));
+            DebugLogger.Log(StringTable.ReadString(1230));
 
             AppVersion = ManifestReader.ReadAppVersion();
 
@@ -253,7 +253,7 @@ namespace Analytics
 
         public void ReadFrom(BinaryDataReader reader)
         {
-            DebugLogger.Log(StringTable.Get(471));
+            DebugLogger.Log(StringTable.ReadString(471));
 
             //Version
             reader.ReadUInt16();
@@ -299,12 +299,12 @@ namespace Analytics
             NumErrors = reader.ReadInt32();
             ErrorLogs = reader.ReadList<ErrorLog>();
 
-            DebugLogger.Log(StringTable.Get(512));
+            DebugLogger.Log(StringTable.ReadString(512));
         }
 
         public void WriteTo(BinaryDataWriter writer)
         {
-            DebugLogger.Log(StringTable.Get(549));
+            DebugLogger.Log(StringTable.ReadString(549));
 
             // The field order below must match ReadFrom exactly, because the format has no tags
             // and each value is read by position.
@@ -355,7 +355,7 @@ namespace Analytics
             //End marker
             writer.Write(EndMarker);
 
-            DebugLogger.Log(StringTable.Get(592));
+            DebugLogger.Log(StringTable.ReadString(592));
         }
 
         /// <summary>
@@ -364,7 +364,7 @@ namespace Analytics
         /// </summary>
         private List<CountParameter> BuildEventCounts()
         {
-            DebugLogger.Log(StringTable.Get(631));
+            DebugLogger.Log(StringTable.ReadString(631));
 
             //Condense event logs to event counts (Save storage space)
             Dictionary<string, int> eventCountDictionary = new Dictionary<string, int>();
@@ -392,7 +392,7 @@ namespace Analytics
                 // entries.
                 if (eventCountList.Count >= MaxEventCounts)
                 {
-                    DebugLogger.Log(StringTable.Get(726) + MaxEventCounts + StringTable.Get(805) + eventCountDictionary.Keys.Count);
+                    DebugLogger.Log(StringTable.ReadString(726) + MaxEventCounts + StringTable.ReadString(805) + eventCountDictionary.Keys.Count);
                     break;
                 }
             }
@@ -402,7 +402,7 @@ namespace Analytics
 
         public void AddEventLog(AppSession eventLog)
         {
-            DebugLogger.Log(""+StringTable.Get(830) + eventLog.SessionId + StringTable.Get(867) + (EventLogs.Count + 1));
+            DebugLogger.Log(""+StringTable.ReadString(830) + eventLog.SessionId + StringTable.ReadString(867) + (EventLogs.Count + 1));
 
             //Reset Start Time for all late loaded events
             eventLog.SessionStartTime = StartTime;
@@ -412,7 +412,7 @@ namespace Analytics
             //Remove Old entries if limit reached
             if (EventLogs.Count > MaxEventLogs)
             {
-                DebugLogger.Log(StringTable.Get(890) + EventLogs[0].SessionId);
+                DebugLogger.Log(StringTable.ReadString(890) + EventLogs[0].SessionId);
                 EventLogs.RemoveAt(0);
                 EventLogComplete = false;
             }
@@ -420,7 +420,7 @@ namespace Analytics
 
         public void EndTimedEvent(string eventName, List<EventParam> parameters)
         {
-            DebugLogger.Log(StringTable.Get(967) + eventName);
+            DebugLogger.Log(StringTable.ReadString(967) + eventName);
 
             // The search runs backwards so that the most recent timed event with this name is the
             // one that gets closed. If nothing matches, the call does nothing.
@@ -429,7 +429,7 @@ namespace Analytics
                 if (EventLogs[i].Timed == true && eventName.Equals(EventLogs[i].SessionId))
                 
                 {
-                    DebugLogger.Log(StringTable.Get(1008));
+                    DebugLogger.Log(StringTable.ReadString(1008));
 
                     EventLogs[i].EndTime = DateTime.Now;
                     // Union uses the default equality of EventParam to drop duplicates, and it
@@ -448,14 +448,14 @@ namespace Analytics
             // MaxErrorLogs entries, so the two can differ.
             NumErrors++;
 
-            DebugLogger.Log(StringTable.Get(1073) + error.Message + StringTable.Get(867) + NumErrors);
+            DebugLogger.Log(StringTable.ReadString(1073) + error.Message + StringTable.ReadString(867) + NumErrors);
 
             ErrorLogs.Add(error);
 
             //Remove Old entries if limit reached
             if (ErrorLogs.Count > MaxErrorLogs)
             {
-                DebugLogger.Log(StringTable.Get(1116) + ErrorLogs[0].Message);
+                DebugLogger.Log(StringTable.ReadString(1116) + ErrorLogs[0].Message);
                 ErrorLogs.RemoveAt(0);
             }
         }
@@ -468,7 +468,7 @@ namespace Analytics
 
             UserBirthdate = new DateTime(birthdate.Year, birthdate.Month, 1);
 
-            DebugLogger.Log(StringTable.Get(1193) + UserBirthdate.ToString());
+            DebugLogger.Log(StringTable.ReadString(1193) + UserBirthdate.ToString());
         }
 
         #endregion

@@ -11,7 +11,7 @@ namespace Analytics
     /// <summary>
     /// Session report data for the current instance of the agent
     /// </summary>
-    internal class SessionReport : Parameter2
+    internal class SessionReport : IBinarySerializable
     {
         /// <summary>
         /// Header constants returned by the properties below and written by WriteTo. Their order

@@ -25,10 +25,12 @@ namespace ZalnoRen
         #region Public API methods
         /// <summary>
         /// Eager static instance: the private constructor runs once on first use of Api, which
-        /// hooks Deactivated and Closing; static methods never touch this field, so the hooks exist
-        /// only after the type is initialized.
+        /// hooks Deactivated and Closing. The static constructor makes the first call of any Api
+        /// member initialize the type, so the hooks exist from the first call.
         /// </summary>
         static readonly Api api = new Api();
+
+        static Api() { }
 
         public static void StartSession(string apiKey)
         {
@@ -112,7 +114,7 @@ namespace ZalnoRen
         public static void SetAge(int age)
         {
             DebugLogger.Log("SetAge: " + age);
-            SessionManager.Instance.CurrentSession.SetUserAge(age);
+            SessionManager.Instance.CurrentSession.SetBirthdateFromAge(age);
         }
 
         public static void SetGender(Gender gender)
@@ -164,7 +166,7 @@ namespace ZalnoRen
         public static void EndTimedEvent(string eventName, List<Parameter> parameters)
         {
             DebugLogger.Log("EndTimedEvent - " + eventName + "with parameter count = " + (parameters != null ? parameters.Count : 0));
-            SessionManager.Instance.CurrentSession.ProcessEndTimedEvent(eventName, ProcessEventParams(parameters));
+            SessionManager.Instance.CurrentSession.EndTimedEvent(eventName, ProcessEventParams(parameters));
         }
 
         public static void LogError(string message, Exception exception)
@@ -176,7 +178,7 @@ namespace ZalnoRen
             // class; if that method is inlined, a different class may be reported.
             string className = stackTrace.GetFrame(1).GetMethod().DeclaringType.FullName; // find the class that called LogError
             // The message is passed for both the first and second arguments.
-            SessionManager.Instance.CurrentSession.LogError(new ErrorLog(message, message, className, DateTime.Now));
+            SessionManager.Instance.CurrentSession.AddError(new ErrorLog(message, message, className, DateTime.Now));
         }
 
         public static void LogPageView()
@@ -192,7 +194,7 @@ namespace ZalnoRen
         static void LogEventImpl(AppSession evt)
         {
             DebugLogger.Log("LogEventImpl - event: " + evt.SessionId + ", timed: " + evt.Timed + ", params: " + evt.Events.Count);
-            SessionManager.Instance.CurrentSession.ProcessLogEvent(evt);
+            SessionManager.Instance.CurrentSession.AddEventLog(evt);
         }
 
         /// <summary>
