@@ -15,7 +15,6 @@ namespace Microsoft.Phone.Info
   {
     public static bool TryGetValue(string propertyName, out object propertyValue)
     {
-      var process = Process.GetCurrentProcess();
       switch (propertyName)
       {
         case "DeviceManufacturer":
@@ -26,8 +25,8 @@ namespace Microsoft.Phone.Info
         case "DeviceFirmwareVersion": propertyValue = RuntimeInformation.OSDescription; return true;
         case "DeviceHardwareVersion": propertyValue = RuntimeInformation.OSArchitecture.ToString(); return true;
         case "DeviceTotalMemory": propertyValue = GC.GetGCMemoryInfo().TotalAvailableMemoryBytes; return true;
-        case "ApplicationCurrentMemoryUsage": propertyValue = process.WorkingSet64; return true;
-        case "ApplicationPeakMemoryUsage": propertyValue = process.PeakWorkingSet64; return true;
+        case "ApplicationCurrentMemoryUsage": propertyValue = Process.GetCurrentProcess().WorkingSet64; return true;
+        case "ApplicationPeakMemoryUsage": propertyValue = Process.GetCurrentProcess().PeakWorkingSet64; return true;
       }
       propertyValue = null;
       return false;
