@@ -28,7 +28,7 @@ namespace TimeKeeper
 
     public CountdownTimer()
     {
-      IsRunning = new ReactiveProperty<bool>(false, ReactivePropertyMode.DistinctUntilChanged);
+      IsRunning = new ReactiveProperty<bool>(false, ReactivePropertyMode.DistinctUntilChanged | ReactivePropertyMode.RaiseLatestValueOnSubscribe);
       Duration = new ReactiveProperty<TimeSpan>(TimeSpan.Zero, ReactivePropertyMode.DistinctUntilChanged);
       // Follows Duration, so editing the duration also resets the remaining time.
       CurrentTime = Duration.ToReactiveProperty(mode: ReactivePropertyMode.DistinctUntilChanged);

@@ -47,8 +47,8 @@ namespace TimeKeeper
 
     public LapStopwatch()
     {
-      IsRunning = new ReactiveProperty<bool>(false, ReactivePropertyMode.DistinctUntilChanged);
-      CanReset = new ReactiveProperty<bool>(false, ReactivePropertyMode.DistinctUntilChanged);
+      IsRunning = new ReactiveProperty<bool>(false, ReactivePropertyMode.DistinctUntilChanged | ReactivePropertyMode.RaiseLatestValueOnSubscribe);
+      CanReset = new ReactiveProperty<bool>(false, ReactivePropertyMode.DistinctUntilChanged | ReactivePropertyMode.RaiseLatestValueOnSubscribe);
       LapStart = TimeSpan.Zero;
     }
 

@@ -37,7 +37,7 @@ namespace TimeKeeper
       // list first changes. Trial users can record at most 3 laps.
       CanLap = Observable.FromEvent<NotifyCollectionChangedEventArgs>(LapTimeHistory, "CollectionChanged")
         .CombineLatest(IsRunning, (left, right) => TrialChecker.IsTrial ? right && LapTimeHistory.Count < 3 : right)
-        .ToReactiveProperty(mode: ReactivePropertyMode.DistinctUntilChanged);
+        .ToReactiveProperty(mode: ReactivePropertyMode.DistinctUntilChanged | ReactivePropertyMode.RaiseLatestValueOnSubscribe);
 
       // Raises CollectionChanged once so CanLap gets its first value.
       LapTimeHistory.Clear(); // Design Time への対策

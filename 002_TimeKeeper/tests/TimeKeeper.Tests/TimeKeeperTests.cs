@@ -40,6 +40,11 @@ namespace TimeKeeper.Tests
         command.Execute();
     }
 
+    public static bool[] Enabled(params ReactiveCommand[] commands)
+    {
+      return commands.Select(command => command.CanExecute()).ToArray();
+    }
+
     public static void WaitFor(Func<bool> condition, int seconds = 10)
     {
       var deadline = DateTime.Now.AddSeconds(seconds);
@@ -89,7 +94,10 @@ namespace TimeKeeper.Tests
     public void StopwatchStartsLapsStopsAndResetsWithThreeLapsInATrial()
     {
       var stopwatch = new StopwatchViewModel();
+      var commands = new[] { stopwatch.StartCommand, stopwatch.StopCommand, stopwatch.LapCommand, stopwatch.ResetCommand };
+      Assert.Equal(new[] { true, false, false, false }, Phone.Enabled(commands));
       Phone.Press(stopwatch.StartCommand);
+      Assert.Equal(new[] { false, true, true, false }, Phone.Enabled(commands));
       Phone.WaitFor(() => stopwatch.Elapsed.Value.Overall > TimeSpan.FromMilliseconds(250));
       for (int i = 0; i < 5; i++)
         Phone.Press(stopwatch.LapCommand);
@@ -100,7 +108,7 @@ namespace TimeKeeper.Tests
       var stopped = stopwatch.Elapsed.Value.Overall;
       Thread.Sleep(250);
       Assert.Equal(stopped, stopwatch.Elapsed.Value.Overall);
-      Assert.False(stopwatch.LapCommand.CanExecute());
+      Assert.Equal(new[] { true, false, false, true }, Phone.Enabled(commands));
 
       Phone.Press(stopwatch.ResetCommand);
       Assert.Empty(stopwatch.LapTimeHistory);
@@ -123,6 +131,7 @@ namespace TimeKeeper.Tests
     {
       var timer = new TimerViewModel();
       timer.Duration.Value = TimeSpan.FromSeconds(2);
+      Assert.Equal(new[] { true, false }, Phone.Enabled(timer.StartCommand, timer.StopCommand));
       var devices = new StringWriter();
       var error = Console.Error;
       Console.SetError(TextWriter.Synchronized(devices));
