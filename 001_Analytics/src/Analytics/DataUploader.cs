@@ -44,15 +44,25 @@ namespace Analytics
         {
             DebugLogger.Log("ReadCallback");
             HttpWebRequest request = (HttpWebRequest)asynchronousResult.AsyncState;
-            Stream postStream = request.EndGetRequestStream(asynchronousResult);
+            try
+            {
+                Stream postStream = request.EndGetRequestStream(asynchronousResult);
 
-            // Closing the writer also closes the request stream. The request has to be closed
-            // before BeginGetResponse, or the body is not complete.
-            BinaryWriter writer = new BinaryWriter(postStream);
-            writer.Write(PostData);
-            writer.Close();
-            DebugLogger.Log("BeginGetResponse");
-            request.BeginGetResponse(new AsyncCallback(ResponseCallback), request);
+                // Disposing the writer also closes the request stream, even when the write fails.
+                // The request has to be closed before BeginGetResponse, or the body is not complete.
+                using (BinaryWriter writer = new BinaryWriter(postStream))
+                {
+                    writer.Write(PostData);
+                }
+                DebugLogger.Log("BeginGetResponse");
+                request.BeginGetResponse(new AsyncCallback(ResponseCallback), request);
+            }
+            catch (Exception ex)
+            {
+                // No response will come, so the caller gets its one callback here, with null.
+                DebugLogger.Log("Post data Error occur!" + ex.StackTrace);
+                FinishCallBack(null);
+            }
         }
 
         private void ResponseCallback(IAsyncResult asynchronousResult)

@@ -217,9 +217,9 @@ namespace Analytics
                 if (SessionEvent.Start == sessionEvent)
                 {
                     // Network type is looked up on a background thread so Start does not block. It
-                    // writes to CurrentSession whenever it finishes, without taking the lock.
-                    Thread thread = new Thread(new ThreadStart(theInstance.updateNetworkStatus));
-                    thread.Start();
+                    // writes to the session that started here, even if another is current by then.
+                    Thread thread = new Thread(new ParameterizedThreadStart(theInstance.updateNetworkStatus));
+                    thread.Start(currentSession);
                     SessionSettings.sessionId = currentSession.SessionId;
                     DebugLogger.Log("Cookie session id:" + currentSession.SessionId);
                 }
@@ -236,9 +236,9 @@ namespace Analytics
                 }
             }
         }
-        private void updateNetworkStatus()
+        private void updateNetworkStatus(object session)
         {
-            theInstance.CurrentSession.NetworkStatus = NetworkConnectionResolver.GetConnectionType();
+            ((SessionInfo)session).NetworkStatus = NetworkConnectionResolver.GetConnectionType();
         }
         private enum SessionEvent
         {

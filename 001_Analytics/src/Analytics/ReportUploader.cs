@@ -80,7 +80,9 @@ namespace Analytics
                             // The timestamp is set before the request so a slow or failed upload
                             // still blocks a resend for three minutes.
                             this.lastUploadTime = DateTime.Now;
-                            uploader.Upload(new Uri(StringTable.ReadString(0x678), UriKind.Absolute), ms.ToArray(), new DataUploader.UploadCallback(this.HandleResponse));
+                            // Each response deletes only the sessions that its own upload sent.
+                            IEnumerable<string> sentSessionIds = this.pendingSessionIds;
+                            uploader.Upload(new Uri(StringTable.ReadString(0x678), UriKind.Absolute), ms.ToArray(), response => this.HandleResponse(response, sentSessionIds));
                         }
                         DebugLogger.Log(StringTable.ReadString(0x6b3));
                     }
@@ -106,7 +108,7 @@ namespace Analytics
             return list;
         }
 
-        public void HandleResponse(HttpWebResponse response)
+        public void HandleResponse(HttpWebResponse response, IEnumerable<string> sentSessionIds)
         {
             lock (this)
             {
@@ -116,10 +118,10 @@ namespace Analytics
                 DebugLogger.Log((response != null) ? (StringTable.ReadString(0x7a6) + response.StatusCode.ToString()) : StringTable.ReadString(0x7cf));
                 // Stored sessions are deleted only on HTTP 200; any other outcome keeps them for a
                 // later upload.
-                if (((response != null) && (response.StatusCode == HttpStatusCode.OK)) && (this.pendingSessionIds != null))
+                if (((response != null) && (response.StatusCode == HttpStatusCode.OK)) && (sentSessionIds != null))
                 {
                     DebugLogger.Log(StringTable.ReadString(0x7f2));
-                    foreach (string str in this.pendingSessionIds)
+                    foreach (string str in sentSessionIds)
                     {
                         SessionStore.DeleteSession(str);
                     }

@@ -68,7 +68,7 @@ namespace Analytics {
             // Milliseconds since the Unix epoch in UTC, truncated toward zero; for example
             // 1970-01-01 00:00:01.5 UTC is written as 1500. ReadTimestamp reverses this and
             // converts back to local time.
-            long milliseconds = (Int64)((universalTime.Subtract(new DateTime(1970, 1, 1).ToUniversalTime())).TotalMilliseconds);
+            long milliseconds = (Int64)((universalTime.Subtract(new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc))).TotalMilliseconds);
             this.Write(milliseconds);
         }
         /// <summary>
@@ -191,7 +191,7 @@ namespace Analytics {
         }
         public DateTime ReadTimestamp() {
             Int64 milliseconds = this.ReadInt64();
-            DateTime time = new DateTime(1970, 1, 1).ToUniversalTime().Add(TimeSpan.FromMilliseconds(milliseconds)).ToLocalTime();
+            DateTime time = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).Add(TimeSpan.FromMilliseconds(milliseconds)).ToLocalTime();
             object[] parts = { time, StringTable.ReadString(0x1af), time.GetType(), StringTable.ReadString(0x1b2) };
             DebugLogger.Log(DebugLogger.LogLevel.Info, string.Concat(parts));
             return time;

@@ -177,8 +177,8 @@ namespace ZalnoRen
             // Frame 1 is the direct caller of LogError, so the error is tagged with the caller's
             // class; if that method is inlined, a different class may be reported.
             string className = stackTrace.GetFrame(1).GetMethod().DeclaringType.FullName; // find the class that called LogError
-            // The message is passed for both the first and second arguments.
-            SessionManager.Instance.CurrentSession.AddError(new ErrorLog(message, message, className, DateTime.Now));
+            // The message is the error's id; the exception, when there is one, gives its details.
+            SessionManager.Instance.CurrentSession.AddError(new ErrorLog(message, exception != null ? exception.ToString() : message, className, DateTime.Now));
         }
 
         public static void LogPageView()

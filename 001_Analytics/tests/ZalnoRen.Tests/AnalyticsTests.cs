@@ -1,4 +1,5 @@
 using System;
+using System.Buffers.Binary;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -55,6 +56,22 @@ namespace ZalnoRen.Tests
             var timed = EventLogs(read)[1];
             Assert.True(timed.DurationMilliseconds >= 20);
             Assert.Equal("result", timed.Events.Single().Name);
+
+            // Timestamps are milliseconds since the epoch in UTC, whatever the phone's time zone.
+            Environment.SetEnvironmentVariable("TZ", "Asia/Tokyo");
+            TimeZoneInfo.ClearCachedData();
+            try
+            {
+                var error = new ErrorLog("id", "message", "Caller", new DateTime(1970, 1, 1, 0, 0, 1, DateTimeKind.Utc).ToLocalTime());
+                var bytes = Bytes(error);
+                Assert.Equal(1000, BinaryPrimitives.ReadInt64BigEndian(bytes.AsSpan(bytes.Length - 8)));
+                Assert.Equal(error.TimeStamp, Storage.ConvertBytesToObject<ErrorLog>(bytes).TimeStamp);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("TZ", null);
+                TimeZoneInfo.ClearCachedData();
+            }
         }
 
         [Fact]
@@ -152,7 +169,7 @@ namespace ZalnoRen.Tests
             Api.EndTimedEvent("timed-with-params", new List<Parameter> { new Parameter("b", "2") });
             for (int i = 0; i < 11; i++)
             {
-                Api.LogError("error " + i, new Exception());
+                Api.LogError("error " + i, new InvalidOperationException("cause " + i));
             }
             Api.EndSession();
 
@@ -170,6 +187,8 @@ namespace ZalnoRen.Tests
             Assert.Equal(new[] { "a", "b" }, events[3].Events.Select(e => e.Name));
             Assert.Equal(11, session.NumErrors);
             Assert.Equal(10, session.ErrorLogCount);
+            var errors = (List<ErrorLog>)typeof(SessionInfo).GetProperty("ErrorLogs", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(session);
+            Assert.Contains("cause 10", errors.Last().Message);
         }
     }
 }
