@@ -37,7 +37,8 @@ namespace TimeKeeper
         Sound = null;
       }
       // The URI must name a resource packaged with the app; a missing resource throws here.
-      Sound = SoundEffect.FromStream(Application.GetResourceStream(uri).Stream);
+      using (var stream = Application.GetResourceStream(uri).Stream)
+        Sound = SoundEffect.FromStream(stream);
     }
 
     public void Play()
