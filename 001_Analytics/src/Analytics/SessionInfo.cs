@@ -37,7 +37,7 @@ namespace Analytics
         private DateTime userBirthdate;
 
         //EventLog
-        private List<AppSession> eventLogs;
+        private List<EventLog> eventLogs;
         private bool eventLogComplete;
 
         //Errors
@@ -148,7 +148,7 @@ namespace Analytics
 
         }
 
-        private List<AppSession> EventLogs
+        private List<EventLog> EventLogs
         {
             get { return eventLogs; }
             set { eventLogs = value; }
@@ -243,7 +243,7 @@ namespace Analytics
 
             UserGender = ZalnoRen.Models.Gender.Unknown;
 
-            EventLogs = new List<AppSession>();
+            EventLogs = new List<EventLog>();
             // Starts as true and stays true until AddEventLog has to drop an old entry.
             EventLogComplete = true;
 
@@ -292,7 +292,7 @@ namespace Analytics
 
             // Each event log is read against the session's start time, so the start timestamp must
             // already be read before this line.
-            EventLogs = reader.ReadSessionList<AppSession>(StartTime);
+            EventLogs = reader.ReadEventLogList<EventLog>(StartTime);
 
             EventLogComplete = reader.ReadBoolean();
 
@@ -346,7 +346,7 @@ namespace Analytics
 
             writer.WriteList<CountParameter>(BuildEventCounts());
 
-            writer.WriteList<AppSession>(EventLogs);
+            writer.WriteList<EventLog>(EventLogs);
             writer.Write(EventLogComplete);
 
             writer.Write(NumErrors);
@@ -359,7 +359,7 @@ namespace Analytics
         }
 
         /// <summary>
-        /// Counts events by SessionId, keeping at most MaxEventCounts distinct names; past that
+        /// Counts events by EventName, keeping at most MaxEventCounts distinct names; past that
         /// limit the other names are dropped. For example, 150 distinct names give 100 entries.
         /// </summary>
         private List<CountParameter> BuildEventCounts()
@@ -371,13 +371,13 @@ namespace Analytics
 
             foreach (var eventLog in EventLogs)
             {
-                if (eventCountDictionary.ContainsKey(eventLog.SessionId))
+                if (eventCountDictionary.ContainsKey(eventLog.EventName))
                 {
-                    eventCountDictionary[eventLog.SessionId]++;
+                    eventCountDictionary[eventLog.EventName]++;
                 }
                 else
                 {
-                    eventCountDictionary.Add(eventLog.SessionId, 1);
+                    eventCountDictionary.Add(eventLog.EventName, 1);
                 }
             }
 
@@ -400,9 +400,9 @@ namespace Analytics
             return eventCountList;
         }
 
-        public void AddEventLog(AppSession eventLog)
+        public void AddEventLog(EventLog eventLog)
         {
-            DebugLogger.Log(""+StringTable.ReadString(830) + eventLog.SessionId + StringTable.ReadString(867) + (EventLogs.Count + 1));
+            DebugLogger.Log(""+StringTable.ReadString(830) + eventLog.EventName + StringTable.ReadString(867) + (EventLogs.Count + 1));
 
             //Reset Start Time for all late loaded events
             eventLog.SessionStartTime = StartTime;
@@ -412,7 +412,7 @@ namespace Analytics
             //Remove Old entries if limit reached
             if (EventLogs.Count > MaxEventLogs)
             {
-                DebugLogger.Log(StringTable.ReadString(890) + EventLogs[0].SessionId);
+                DebugLogger.Log(StringTable.ReadString(890) + EventLogs[0].EventName);
                 EventLogs.RemoveAt(0);
                 EventLogComplete = false;
             }
@@ -426,7 +426,7 @@ namespace Analytics
             // one that gets closed. If nothing matches, the call does nothing.
             for (int i = EventLogs.Count - 1; i >= 0; i--)
             {
-                if (EventLogs[i].Timed == true && eventName.Equals(EventLogs[i].SessionId))
+                if (EventLogs[i].Timed == true && eventName.Equals(EventLogs[i].EventName))
                 
                 {
                     DebugLogger.Log(StringTable.ReadString(1008));
@@ -434,7 +434,7 @@ namespace Analytics
                     EventLogs[i].EndTime = DateTime.Now;
                     // Union uses the default equality of EventParam to drop duplicates, and it
                     // keeps the existing parameters ahead of the new ones.
-                    EventLogs[i].Events = new List<EventParam>(EventLogs[i].Events.Union(parameters));
+                    EventLogs[i].Parameters = new List<EventParam>(EventLogs[i].Parameters.Union(parameters));
 
                     //Exit loop
                     return;

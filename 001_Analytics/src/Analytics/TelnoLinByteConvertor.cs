@@ -223,11 +223,11 @@ namespace Analytics {
         }
 
         /// <summary>
-        /// Each session's SessionStartTime is set before ReadFrom runs, so ReadFrom sees that value
-        /// while it reads.
+        /// Each event log's SessionStartTime is set before ReadFrom runs, so ReadFrom sees that
+        /// value while it reads.
         /// </summary>
-        public List<T> ReadSessionList<T>(DateTime sessionStartTime) where
-            T : AppSession, new() {
+        public List<T> ReadEventLogList<T>(DateTime sessionStartTime) where
+            T : EventLog, new() {
             List<T> items = new List<T>();
             Int32 count = this.ReadUInt16();
             for (Int32 i = 0; i < count; i++) {

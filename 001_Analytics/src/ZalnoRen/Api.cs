@@ -140,22 +140,22 @@ namespace ZalnoRen
         /// </summary>
         public static void LogEvent(string eventName)
         {
-            LogEventImpl(new AppSession(eventName, false, new List<EventParam>()));
+            LogEventImpl(new EventLog(eventName, false, new List<EventParam>()));
         }
 
         public static void LogEvent(string eventName, List<Parameter> parameters)
         {
-            LogEventImpl(new AppSession(eventName, false, ProcessEventParams(parameters)));
+            LogEventImpl(new EventLog(eventName, false, ProcessEventParams(parameters)));
         }
 
         public static void LogEvent(string eventName, bool timed)
         {
-            LogEventImpl(new AppSession(eventName, timed, new List<EventParam>()));
+            LogEventImpl(new EventLog(eventName, timed, new List<EventParam>()));
         }
 
         public static void LogEvent(string eventName, List<Parameter> parameters, bool timed)
         {
-            LogEventImpl(new AppSession(eventName, timed, ProcessEventParams(parameters)));
+            LogEventImpl(new EventLog(eventName, timed, ProcessEventParams(parameters)));
         }
 
         public static void EndTimedEvent(string eventName)
@@ -191,9 +191,9 @@ namespace ZalnoRen
         #endregion
 
         #region Internal methods
-        static void LogEventImpl(AppSession evt)
+        static void LogEventImpl(EventLog evt)
         {
-            DebugLogger.Log("LogEventImpl - event: " + evt.SessionId + ", timed: " + evt.Timed + ", params: " + evt.Events.Count);
+            DebugLogger.Log("LogEventImpl - event: " + evt.EventName + ", timed: " + evt.Timed + ", params: " + evt.Parameters.Count);
             SessionManager.Instance.CurrentSession.AddEventLog(evt);
         }
 

@@ -20,10 +20,10 @@ namespace ZalnoRen.Tests
             TestPhone.Reset();
         }
 
-        private static List<AppSession> EventLogs(SessionInfo session)
+        private static List<EventLog> EventLogs(SessionInfo session)
         {
             var property = typeof(SessionInfo).GetProperty("EventLogs", BindingFlags.NonPublic | BindingFlags.Instance);
-            return (List<AppSession>)property.GetValue(session);
+            return (List<EventLog>)property.GetValue(session);
         }
 
         private static byte[] Bytes(IBinarySerializable item)
@@ -39,8 +39,8 @@ namespace ZalnoRen.Tests
             var session = new SessionInfo { UserId = "user", UserGender = Gender.Female, PageViewCount = 3 };
             session.Location = new LocationParameter(35.5, 139.25, 10f);
             session.SetBirthdateFromAge(30);
-            session.AddEventLog(new AppSession("plain", false, new List<EventParam> { new EventParam(new Parameter("key", "value")) }));
-            session.AddEventLog(new AppSession("timed", true, null));
+            session.AddEventLog(new EventLog("plain", false, new List<EventParam> { new EventParam(new Parameter("key", "value")) }));
+            session.AddEventLog(new EventLog("timed", true, null));
             Thread.Sleep(20);
             session.EndTimedEvent("timed", new List<EventParam> { new EventParam(new Parameter("result", "ok")) });
             session.AddError(new ErrorLog("oops", "oops", "Caller", DateTime.Now));
@@ -55,7 +55,7 @@ namespace ZalnoRen.Tests
             Assert.Equal(1, read.NumErrors);
             var timed = EventLogs(read)[1];
             Assert.True(timed.DurationMilliseconds >= 20);
-            Assert.Equal("result", timed.Events.Single().Name);
+            Assert.Equal("result", timed.Parameters.Single().Name);
 
             // Timestamps are milliseconds since the epoch in UTC, whatever the phone's time zone.
             Environment.SetEnvironmentVariable("TZ", "Asia/Tokyo");
@@ -181,10 +181,10 @@ namespace ZalnoRen.Tests
             Assert.Equal("2.0", session.AppVersion);
             Assert.Equal(2, session.PageViewCount);
             var events = EventLogs(session);
-            Assert.Equal(new[] { "plain", "with-params", "timed", "timed-with-params" }, events.Select(e => e.SessionId));
-            Assert.Equal(10, events[1].Events.Count);
+            Assert.Equal(new[] { "plain", "with-params", "timed", "timed-with-params" }, events.Select(e => e.EventName));
+            Assert.Equal(10, events[1].Parameters.Count);
             Assert.True(events[2].DurationMilliseconds >= 20);
-            Assert.Equal(new[] { "a", "b" }, events[3].Events.Select(e => e.Name));
+            Assert.Equal(new[] { "a", "b" }, events[3].Parameters.Select(e => e.Name));
             Assert.Equal(11, session.NumErrors);
             Assert.Equal(10, session.ErrorLogCount);
             var errors = (List<ErrorLog>)typeof(SessionInfo).GetProperty("ErrorLogs", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(session);

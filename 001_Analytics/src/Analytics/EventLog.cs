@@ -4,34 +4,35 @@ namespace Analytics
     using System.Collections.Generic;
 
     /// <summary>
+    /// One event that the app logged: its name, its parameters, and when it started and ended.
     /// Times are serialized relative to one another, so SessionStartTime must be set before
     /// ReadFrom or WriteTo is called.
     /// </summary>
-    internal class AppSession : IBinarySerializable
+    internal class EventLog : IBinarySerializable
     {
-        private const int MaxSessionIdLength = 0xff;
-        private const int MaxEvents = 10;
-        private string sessionId;
-        private List<EventParam> events;
+        private const int MaxEventNameLength = 0xff;
+        private const int MaxParameters = 10;
+        private string eventName;
+        private List<EventParam> parameters;
         private DateTime sessionStartTime;
         private DateTime startTime;
         private DateTime endTime;
         private bool timed;
 
-        public AppSession() : this("", false, new List<EventParam>())
+        public EventLog() : this("", false, new List<EventParam>())
         {
         }
 
-        public AppSession(string sessionId, bool timed, List<EventParam> events)
+        public EventLog(string eventName, bool timed, List<EventParam> parameters)
         {
             this.SessionStartTime = DateTime.MinValue;
             this.StartTime = DateTime.Now;
-            // An untimed session has zero duration from the start; a timed one stays open until
+            // An untimed event has zero duration from the start; a timed one stays open until
             // EndTime is set.
             this.EndTime = timed ? DateTime.MinValue : this.StartTime;
-            this.SessionId = sessionId;
+            this.EventName = eventName;
             this.Timed = timed;
-            this.Events = events ?? new List<EventParam>();
+            this.Parameters = parameters ?? new List<EventParam>();
         }
 
         public DateTime SessionStartTime
@@ -58,18 +59,18 @@ namespace Analytics
                 this.endTime = value;
         }
 
-        public string SessionId
+        public string EventName
         {
             get => 
-                this.sessionId;
+                this.eventName;
             set
             {
-                // Ids longer than 255 characters are cut to their first 255; null is stored as is.
-                if ((value != null) && (value.Length > MaxSessionIdLength))
+                // Names longer than 255 characters are cut to their first 255; null is stored as is.
+                if ((value != null) && (value.Length > MaxEventNameLength))
                 {
-                    value = value.Substring(0, MaxSessionIdLength);
+                    value = value.Substring(0, MaxEventNameLength);
                 }
-                this.sessionId = value;
+                this.eventName = value;
             }
         }
 
@@ -94,26 +95,26 @@ namespace Analytics
             }
         }
 
-        public List<EventParam> Events
+        public List<EventParam> Parameters
         {
             get => 
-                this.events;
+                this.parameters;
             set
             {
                 // A null list becomes empty, and entries past the tenth are dropped from the given
                 // list itself.
-                this.events = value ?? new List<EventParam>();
-                if (this.events.Count > MaxEvents)
+                this.parameters = value ?? new List<EventParam>();
+                if (this.parameters.Count > MaxParameters)
                 {
-                    this.events.RemoveRange(MaxEvents, this.events.Count - MaxEvents);
+                    this.parameters.RemoveRange(MaxParameters, this.parameters.Count - MaxParameters);
                 }
             }
         }
 
         public void ReadFrom(BinaryDataReader reader)
         {
-            this.SessionId = reader.ReadString();
-            this.Events = reader.ReadList<EventParam>();
+            this.EventName = reader.ReadString();
+            this.Parameters = reader.ReadList<EventParam>();
             // Offsets are applied in UTC and converted back to local time, so a stored 1500 means
             // 1.5 s after SessionStartTime.
             this.StartTime = this.SessionStartTime.ToUniversalTime().Add(TimeSpan.FromMilliseconds((double) reader.ReadInt64())).ToLocalTime();
@@ -123,9 +124,9 @@ namespace Analytics
 
         public void WriteTo(BinaryDataWriter writer)
         {
-            writer.Write(this.SessionId);
-            writer.WriteList(this.Events);
-            // Field order must match ReadFrom: id, events, start offset, then duration, both in
+            writer.Write(this.EventName);
+            writer.WriteList(this.Parameters);
+            // Field order must match ReadFrom: name, parameters, start offset, then duration, both in
             // whole milliseconds.
             writer.Write((long) this.StartTime.ToUniversalTime().Subtract(this.SessionStartTime.ToUniversalTime()).TotalMilliseconds);
             writer.Write((long) this.EndTime.ToUniversalTime().Subtract(this.StartTime.ToUniversalTime()).TotalMilliseconds);
