@@ -129,9 +129,9 @@ namespace Analytics
                 // Three cases are handled in turn. The settings already point at the in-memory
                 // session, so nothing happens. A stored session ended recently enough to reopen.
                 // Otherwise a new session starts.
-                if (!String.IsNullOrEmpty(SessionSettings.sessionId))
+                if (!String.IsNullOrEmpty(SessionSettings.CurrentSessionId))
                 {
-                    if (SessionSettings.sessionId.Equals(currentSession.SessionId))
+                    if (SessionSettings.CurrentSessionId.Equals(currentSession.SessionId))
                     {
                         return;
                     }
@@ -142,12 +142,12 @@ namespace Analytics
                 }
                 runSessionEvent(SessionEvent.Start);
             }
-            // Set only on the first run, when LastSessionTime is still MinValue. After that, later
+            // Set only on the first run, when InitialTimeStamp is still MinValue. After that, later
             // sessions leave it unchanged.
-            if (SessionSettings.LastSessionTime == DateTime.MinValue)
+            if (SessionSettings.InitialTimeStamp == DateTime.MinValue)
             {
-                SessionSettings.LastSessionTime = currentSession.StartTime;
-                DebugLogger.Log("Last Session Time" + SessionSettings.LastSessionTime);
+                SessionSettings.InitialTimeStamp = currentSession.StartTime;
+                DebugLogger.Log("Last Session Time" + SessionSettings.InitialTimeStamp);
             }
         }
 
@@ -165,23 +165,23 @@ namespace Analytics
         private bool checkResumeSessionInMemory()
         {
             lock(this){
-                if (!String.IsNullOrEmpty(SessionSettings.sessionId))
+                if (!String.IsNullOrEmpty(SessionSettings.CurrentSessionId))
                 {
                     SessionInfo memSession = SessionStore.LoadLatest();
                     DebugLogger.Log("--checkResumeSessionInMemory ");
                     if (memSession != null)
                     {
-                        DebugLogger.Log(StringTable.ReadString(3009) + SessionSettings.continueSessionMillis + StringTable.ReadString(3056) + memSession.EndTime + StringTable.ReadString(3099) + DateTime.Now);
+                        DebugLogger.Log(StringTable.ReadString(3009) + SessionSettings.SessionResumeInterval + StringTable.ReadString(3056) + memSession.EndTime + StringTable.ReadString(3099) + DateTime.Now);
                     }
                     // Only the newest stored session can be reopened, and only if its id matches
-                    // the one saved in settings. A continueSessionMillis of 0 or less turns
+                    // the one saved in settings. A SessionResumeInterval of 0 or less turns
                     // resuming off.
-                    if (memSession != null && SessionSettings.sessionId.Equals(memSession.SessionId)
-                        && SessionSettings.continueSessionMillis > 0)
+                    if (memSession != null && SessionSettings.CurrentSessionId.Equals(memSession.SessionId)
+                        && SessionSettings.SessionResumeInterval > 0)
                     {
                         DateTime now = DateTime.Now;
                         // resume previous session               
-                        if ((now.Subtract(memSession.EndTime) < (new TimeSpan(0, 0, SessionSettings.continueSessionMillis))))
+                        if ((now.Subtract(memSession.EndTime) < (new TimeSpan(0, 0, SessionSettings.SessionResumeInterval))))
                         {
                             DebugLogger.Log("--Resume Session");
                             this.currentSession = memSession;
@@ -202,9 +202,9 @@ namespace Analytics
             {
                 // The outgoing session is saved only if it is the one the settings point at. This
                 // keeps a session that was already ended from being written a second time.
-                if (!String.IsNullOrEmpty(SessionSettings.sessionId))
+                if (!String.IsNullOrEmpty(SessionSettings.CurrentSessionId))
                 {
-                    if (SessionSettings.sessionId.Equals(currentSession.SessionId))
+                    if (SessionSettings.CurrentSessionId.Equals(currentSession.SessionId))
                     {
                         DebugLogger.Log("Save Session   " + currentSession.SessionId);
                         currentSession.EndTime = DateTime.Now;
@@ -220,14 +220,14 @@ namespace Analytics
                     // writes to the session that started here, even if another is current by then.
                     Thread thread = new Thread(new ParameterizedThreadStart(theInstance.updateNetworkStatus));
                     thread.Start(currentSession);
-                    SessionSettings.sessionId = currentSession.SessionId;
+                    SessionSettings.CurrentSessionId = currentSession.SessionId;
                     DebugLogger.Log("Cookie session id:" + currentSession.SessionId);
                 }
                 else if (SessionEvent.End == sessionEvent)
                 {
                     // Clearing the id makes the next Resume start a new session instead of
                     // reopening this one.
-                    SessionSettings.sessionId = "";
+                    SessionSettings.CurrentSessionId = "";
                     DebugLogger.Log("Cookie session id:");
                 }
                 else

@@ -22,15 +22,10 @@ namespace Analytics
         /// <summary>
         /// The id of the session that is running or paused; empty once it has ended.
         /// </summary>
-        public static string sessionId
+        public static string CurrentSessionId
         {
             get { return SettingsCache.Get("sessionId", ""); }
             set { SettingsCache.Set("sessionId", value); }
-        }
-
-        public static string CurrentSessionId
-        {
-            get { return sessionId; }
         }
 
         /// <summary>
@@ -42,24 +37,13 @@ namespace Analytics
             set { SettingsCache.Set("SessionResumeInterval", value); }
         }
 
-        public static int continueSessionMillis
-        {
-            get { return SessionResumeInterval; }
-            set { SessionResumeInterval = value; }
-        }
-
         /// <summary>
         /// The start of the first session on this phone; set once.
         /// </summary>
-        public static DateTime LastSessionTime
+        public static DateTime InitialTimeStamp
         {
             get { return SettingsCache.Get("LastSessionTime", DateTime.MinValue); }
             set { SettingsCache.Set("LastSessionTime", value); }
-        }
-
-        public static DateTime InitialTimeStamp
-        {
-            get { return LastSessionTime; }
         }
     }
 }

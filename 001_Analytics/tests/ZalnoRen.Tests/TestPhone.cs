@@ -64,7 +64,7 @@ namespace ZalnoRen.Tests
             SessionSettings.UploadDelaySeconds = 0;
             Thread.Sleep(100);
             WaitFor(UploaderIdle);
-            SessionSettings.sessionId = "";
+            SessionSettings.CurrentSessionId = "";
             foreach (var name in StoredSessions())
             {
                 SessionStore.DeleteSession(name);
