@@ -104,7 +104,7 @@ namespace Analytics
             APIKey = key;
             AppVersion = version;
             // The identifier is built once per report by CreateDeviceId.
-            TalvivikID = CreateDeviceId();
+            DeviceId = CreateDeviceId();
             InitialTimeStamp = SessionSettings.InitialTimeStamp;
             // The start time of the last listed session, taken as the most recent. It is
             // DateTime.MinValue when the list is null or empty.
@@ -235,7 +235,7 @@ namespace Analytics
         /// <summary>
         /// The device identifier
         /// </summary>
-        public string TalvivikID
+        public string DeviceId
         {
             get
             {
@@ -327,10 +327,10 @@ namespace Analytics
             DebugLogger.Log(StringTable.ReadString(1));
             // The header values are read only to advance the stream; none of them is checked or
             // kept.
-            ushort maxReferenceFrameSize = reader.ReadUInt16();
+            ushort protocolVersion = reader.ReadUInt16();
             ushort reservedFlags = reader.ReadUInt16();
             long reservedLong = reader.ReadInt64();
-            ushort maxEffectiveProtocolVersion = reader.ReadUInt16();
+            ushort reservedFlagB = reader.ReadUInt16();
             ushort headerKind = reader.ReadUInt16();
             ushort recordKind = reader.ReadUInt16();
 
@@ -342,7 +342,7 @@ namespace Analytics
             // discarded.
             ushort platform = reader.ReadUInt16();
 
-            TalvivikID = reader.ReadString();
+            DeviceId = reader.ReadString();
             InitialTimeStamp = reader.ReadTimestamp();
             SessionTimeStamp = reader.ReadTimestamp();
             // Both lists are replaced wholesale by what the stream holds.
@@ -373,7 +373,7 @@ namespace Analytics
             // Sits between the app version and the device identifier, matching the slot ReadFrom
             // reads into platform.
             writer.Write(ReservedTrailer);
-            writer.Write(TalvivikID);
+            writer.Write(DeviceId);
             writer.WriteTimestamp(InitialTimeStamp);
             writer.WriteTimestamp(SessionTimeStamp);
             writer.WriteList<StringParameter>(Properties);
