@@ -30,7 +30,7 @@ namespace Analytics
 
 
 
-        #region BinaryStreamParsableObject Interface
+        #region IBinarySerializable Members
 
         /// <summary>
         /// Populate instance values from a binary stream

@@ -8,7 +8,7 @@ using ZalnoRen.Models;
 namespace Analytics
 {
     /// <summary>
-    /// LocalStorage class which handles storage of data in the isolated storage
+    /// SettingsCache class which handles storage of data in the isolated storage
     /// and using the passed key
     /// </summary>
     internal class SettingsCache

@@ -31,7 +31,7 @@ namespace Analytics
             this.Name = null;
             this.Value = null;
         }
-        #region Parameter2 Members
+        #region IBinarySerializable Members
 
         public void ReadFrom(BinaryDataReader bb)
         {
@@ -40,7 +40,7 @@ namespace Analytics
         }
 
         #endregion
-        #region Parameter2 Members
+        #region IBinarySerializable Members
 
         public void WriteTo(BinaryDataWriter stream)
         {
@@ -79,7 +79,7 @@ namespace Analytics
             this.Longitude = longitude;
             this.Accuracy = accuracy;
         }
-        #region Parameter2 Members
+        #region IBinarySerializable Members
 
         /// <summary>
         /// Reads two doubles and then a single in the order WriteTo writes them. Changing one side
@@ -93,7 +93,7 @@ namespace Analytics
         }
 
         #endregion
-        #region Parameter2 Members
+        #region IBinarySerializable Members
 
         public void WriteTo(BinaryDataWriter stream)
         {
@@ -268,7 +268,7 @@ namespace Analytics
         {
         }
         
-        #region Parameter2 Members
+        #region IBinarySerializable Members
 
         public void ReadFrom(BinaryDataReader bb)
         {
@@ -277,7 +277,7 @@ namespace Analytics
         }
 
         #endregion
-        #region Parameter2 Members
+        #region IBinarySerializable Members
 
         public void WriteTo(BinaryDataWriter stream)
         {

@@ -315,7 +315,7 @@ namespace Analytics
             }
         }
 
-        #region BinaryStreamParsableObject Implementation
+        #region IBinarySerializable Members
         /// <summary>
         /// Populate instance values from a binary stream
         /// </summary>
