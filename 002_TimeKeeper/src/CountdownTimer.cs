@@ -44,7 +44,7 @@ namespace TimeKeeper
 
     public void Start()
     {
-      var vibrateDulation = TimeSpan.FromMilliseconds(1000);
+      var vibrateDuration = TimeSpan.FromMilliseconds(1000);
       var vibrateInterval = TimeSpan.FromMilliseconds(480);
       IsRunning.Value = true;
 
@@ -53,7 +53,7 @@ namespace TimeKeeper
       {
         Progress.Value = 100d;
         if (Ring.Value) player.Play();
-        if (Vibrate.Value) VibrateRepeater.Start(vibrateDulation, vibrateInterval);
+        if (Vibrate.Value) VibrateRepeater.Start(vibrateDuration, vibrateInterval);
       }
       else
       {
@@ -78,7 +78,7 @@ namespace TimeKeeper
             TimerKiller = null;
 
             if (Ring.Value) player.Play();
-            if (Vibrate.Value) VibrateRepeater.Start(vibrateDulation, vibrateInterval);
+            if (Vibrate.Value) VibrateRepeater.Start(vibrateDuration, vibrateInterval);
           });
       }
     }

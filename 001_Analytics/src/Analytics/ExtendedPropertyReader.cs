@@ -10,10 +10,10 @@ namespace Analytics
     {
         public static bool TryGetDeviceProperty(string name, out StringParameter parameter)
         {
-            object obj2;
-            if (Microsoft.Phone.Info.DeviceExtendedProperties.TryGetValue(name, out obj2))
+            object rawValue;
+            if (Microsoft.Phone.Info.DeviceExtendedProperties.TryGetValue(name, out rawValue))
             {
-                parameter = CreateParameter(name, obj2);
+                parameter = CreateParameter(name, rawValue);
                 return true;
             }
             parameter = null;
@@ -22,10 +22,10 @@ namespace Analytics
 
         public static bool TryGetUserProperty(string name, out StringParameter parameter)
         {
-            object obj2;
-            if (Microsoft.Phone.Info.UserExtendedProperties.TryGetValue(name, out obj2))
+            object rawValue;
+            if (Microsoft.Phone.Info.UserExtendedProperties.TryGetValue(name, out rawValue))
             {
-                parameter = CreateParameter(name, obj2);
+                parameter = CreateParameter(name, rawValue);
                 return true;
             }
             parameter = null;
@@ -50,11 +50,10 @@ namespace Analytics
             {
                 value = Convert.ToString(rawValue);
             }
-            StringParameter result = new StringParameter {
+            return new StringParameter {
                 Name = name,
                 Value = value
             };
-            return result;
         }
     }
 }

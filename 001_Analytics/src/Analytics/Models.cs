@@ -33,19 +33,19 @@ namespace Analytics
         }
         #region IBinarySerializable Members
 
-        public void ReadFrom(BinaryDataReader bb)
+        public void ReadFrom(BinaryDataReader reader)
         {
-            Name = bb.ReadString();
-            Value = bb.ReadString();
+            Name = reader.ReadString();
+            Value = reader.ReadString();
         }
 
         #endregion
         #region IBinarySerializable Members
 
-        public void WriteTo(BinaryDataWriter stream)
+        public void WriteTo(BinaryDataWriter writer)
         {
-            stream.Write(Name);
-            stream.Write(Value);
+            writer.Write(Name);
+            writer.Write(Value);
         }
 
         #endregion
@@ -85,21 +85,21 @@ namespace Analytics
         /// Reads two doubles and then a single in the order WriteTo writes them. Changing one side
         /// without the other garbles every record after this one.
         /// </summary>
-        public void ReadFrom(BinaryDataReader bb)
+        public void ReadFrom(BinaryDataReader reader)
         {
-            Latitude = bb.ReadDouble();
-            Longitude = bb.ReadDouble();
-            Accuracy = bb.ReadSingle();
+            Latitude = reader.ReadDouble();
+            Longitude = reader.ReadDouble();
+            Accuracy = reader.ReadSingle();
         }
 
         #endregion
         #region IBinarySerializable Members
 
-        public void WriteTo(BinaryDataWriter stream)
+        public void WriteTo(BinaryDataWriter writer)
         {
-            stream.Write(Latitude);
-            stream.Write(Longitude);
-            stream.Write(Accuracy);
+            writer.Write(Latitude);
+            writer.Write(Longitude);
+            writer.Write(Accuracy);
         }
 
         #endregion
@@ -270,19 +270,19 @@ namespace Analytics
         
         #region IBinarySerializable Members
 
-        public void ReadFrom(BinaryDataReader bb)
+        public void ReadFrom(BinaryDataReader reader)
         {
-            Name = bb.ReadString();
-            Count = bb.ReadInt32();
+            Name = reader.ReadString();
+            Count = reader.ReadInt32();
         }
 
         #endregion
         #region IBinarySerializable Members
 
-        public void WriteTo(BinaryDataWriter stream)
+        public void WriteTo(BinaryDataWriter writer)
         {
-            stream.Write(Name);
-            stream.Write(Count);
+            writer.Write(Name);
+            writer.Write(Count);
         }
 
         #endregion
@@ -316,11 +316,11 @@ namespace Analytics
         /// </summary>
         public static SessionInfo LoadLatest()
         {
-            string[] df = Storage.GetAllStoreFileNames(StoreName, "");
-            if (df.Count() > 0)
+            string[] sessionFiles = Storage.GetAllStoreFileNames(StoreName, "");
+            if (sessionFiles.Count() > 0)
             {
-                DebugLogger.Log("Session File:" + df[df.Count() - 1]);
-                return Storage.GetFromStore<SessionInfo>(StoreName, df[df.Count() - 1]);
+                DebugLogger.Log("Session File:" + sessionFiles[sessionFiles.Count() - 1]);
+                return Storage.GetFromStore<SessionInfo>(StoreName, sessionFiles[sessionFiles.Count() - 1]);
             }
             return null;
         }

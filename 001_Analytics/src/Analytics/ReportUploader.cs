@@ -37,7 +37,7 @@ namespace Analytics
                 DebugLogger.Log(StringTable.ReadString(0x569) + SessionSettings.UploadDelaySeconds);
                 // The setting is in seconds, so 5 gives a 5000 ms sleep on the calling thread
                 // before sending.
-                Thread.Sleep(SessionSettings.UploadDelaySeconds * 0x3e8);
+                Thread.Sleep(SessionSettings.UploadDelaySeconds * 1000);
             }
             this.SendReports();
         }
@@ -121,9 +121,9 @@ namespace Analytics
                 if (((response != null) && (response.StatusCode == HttpStatusCode.OK)) && (sentSessionIds != null))
                 {
                     DebugLogger.Log(StringTable.ReadString(0x7f2));
-                    foreach (string str in sentSessionIds)
+                    foreach (string sessionId in sentSessionIds)
                     {
-                        SessionStore.DeleteSession(str);
+                        SessionStore.DeleteSession(sessionId);
                     }
                 }
             }

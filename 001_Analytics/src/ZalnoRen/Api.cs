@@ -44,8 +44,8 @@ namespace ZalnoRen
                 DebugLogger.Log("after Instance.StartSession");
                 // Upload runs on its own thread so StartSession returns without waiting for the
                 // delay or the network.
-                var sessionThread = new Thread(ReportUploader.Instance.SendAfterDelay);
-                sessionThread.Start();
+                var uploadThread = new Thread(ReportUploader.Instance.SendAfterDelay);
+                uploadThread.Start();
             }
             catch (Exception exception)
             {
@@ -220,7 +220,7 @@ namespace ZalnoRen
         {            
             // Requires a PhoneApplicationService to exist when Api is first used; if Current is
             // null, type initialization throws and every Api call fails.
-            var service = (PhoneApplicationService)PhoneApplicationService.Current;
+            var service = PhoneApplicationService.Current;
             service.Deactivated += OnDeactivated;
             service.Closing += OnClosing;
         }
