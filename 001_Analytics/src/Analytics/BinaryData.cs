@@ -122,58 +122,44 @@ namespace Analytics {
 
         public sbyte ReadSByte() {
             sbyte value = this.reader.ReadSByte();
-            DebugLogger.LogLevel level = DebugLogger.LogLevel.Info;
-            object[] parts = { (int)value, StringTable.ReadString(0x1af), value.GetType(), StringTable.ReadString(0x1b2) };
-            DebugLogger.Log(level, string.Concat(parts));
+            DebugLogger.Log(DebugLogger.LogLevel.Info, string.Concat(value, StringTable.ReadString(0x1af), value.GetType(), StringTable.ReadString(0x1b2)));
             return value;
         }
 
         public Boolean ReadBoolean() {
             // Any nonzero byte reads as true.
             Boolean value = BitConverter.ToBoolean(this.reader.ReadBytes(1), 0);
-            DebugLogger.LogLevel level = DebugLogger.LogLevel.Info;
-            object[] parts = { value, StringTable.ReadString(0x1af), value.GetType(), StringTable.ReadString(0x1b2) };
-            DebugLogger.Log(level, string.Concat(parts));
+            DebugLogger.Log(DebugLogger.LogLevel.Info, string.Concat(value, StringTable.ReadString(0x1af), value.GetType(), StringTable.ReadString(0x1b2)));
             return value;
         }
 
         public UInt16 ReadUInt16() {
             UInt16 value = BitConverter.ToUInt16(this.ReverseIfNeeded(this.reader.ReadBytes(2), BitConverter.IsLittleEndian), 0);
-            DebugLogger.LogLevel level = DebugLogger.LogLevel.Info;
-            object[] parts = { value, StringTable.ReadString(0x1af), value.GetType(), StringTable.ReadString(0x1b2) };
-            DebugLogger.Log(level, string.Concat(parts));
+            DebugLogger.Log(DebugLogger.LogLevel.Info, string.Concat(value, StringTable.ReadString(0x1af), value.GetType(), StringTable.ReadString(0x1b2)));
             return value;
         }
 
         public Int32 ReadInt32() {
             Int32 value = BitConverter.ToInt32(this.ReverseIfNeeded(this.reader.ReadBytes(4), BitConverter.IsLittleEndian), 0);
-            DebugLogger.LogLevel level = DebugLogger.LogLevel.Info;
-            object[] parts = { value, StringTable.ReadString(0x1af), value.GetType(), StringTable.ReadString(0x1b2) };
-            DebugLogger.Log(level, string.Concat(parts));
+            DebugLogger.Log(DebugLogger.LogLevel.Info, string.Concat(value, StringTable.ReadString(0x1af), value.GetType(), StringTable.ReadString(0x1b2)));
             return value;
         }
 
         public Single ReadSingle() {
             Single value = BitConverter.ToSingle(this.ReverseIfNeeded(this.reader.ReadBytes(4), BitConverter.IsLittleEndian), 0);
-            DebugLogger.LogLevel level = DebugLogger.LogLevel.Info;
-            object[] parts = { value, StringTable.ReadString(0x1af), value.GetType(), StringTable.ReadString(0x1b2) };
-            DebugLogger.Log(level, string.Concat(parts));
+            DebugLogger.Log(DebugLogger.LogLevel.Info, string.Concat(value, StringTable.ReadString(0x1af), value.GetType(), StringTable.ReadString(0x1b2)));
             return value;
         }
 
         public Int64 ReadInt64() {
             Int64 value = BitConverter.ToInt64(this.ReverseIfNeeded(this.reader.ReadBytes(8), BitConverter.IsLittleEndian), 0);
-            DebugLogger.LogLevel level = DebugLogger.LogLevel.Info;
-            object[] parts = { value, StringTable.ReadString(0x1af), value.GetType(), StringTable.ReadString(0x1b2) };
-            DebugLogger.Log(level, string.Concat(parts));
+            DebugLogger.Log(DebugLogger.LogLevel.Info, string.Concat(value, StringTable.ReadString(0x1af), value.GetType(), StringTable.ReadString(0x1b2)));
             return value;
         }
 
         public Double ReadDouble() {
             Double value = BitConverter.ToDouble(this.ReverseIfNeeded(this.reader.ReadBytes(8), BitConverter.IsLittleEndian), 0);
-            DebugLogger.LogLevel level = DebugLogger.LogLevel.Info;
-            object[] parts = { value, StringTable.ReadString(0x1af), value.GetType(), StringTable.ReadString(0x1b2) };
-            DebugLogger.Log(level, string.Concat(parts));
+            DebugLogger.Log(DebugLogger.LogLevel.Info, string.Concat(value, StringTable.ReadString(0x1af), value.GetType(), StringTable.ReadString(0x1b2)));
             return value;
         }
 
@@ -184,7 +170,7 @@ namespace Analytics {
             // A zero length reads no bytes and leaves value null, the counterpart of the writer's
             // null and empty cases.
             if (length > 0) {
-                value = new String(encoding.GetChars(this.reader.ReadBytes((Int32)length)));
+                value = new String(encoding.GetChars(this.reader.ReadBytes(length)));
             }
             DebugLogger.Log(DebugLogger.LogLevel.Info, value + StringTable.ReadString(0x1b5));
             return value;
@@ -192,8 +178,7 @@ namespace Analytics {
         public DateTime ReadTimestamp() {
             Int64 milliseconds = this.ReadInt64();
             DateTime time = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).Add(TimeSpan.FromMilliseconds(milliseconds)).ToLocalTime();
-            object[] parts = { time, StringTable.ReadString(0x1af), time.GetType(), StringTable.ReadString(0x1b2) };
-            DebugLogger.Log(DebugLogger.LogLevel.Info, string.Concat(parts));
+            DebugLogger.Log(DebugLogger.LogLevel.Info, string.Concat(time, StringTable.ReadString(0x1af), time.GetType(), StringTable.ReadString(0x1b2)));
             return time;
 
         }

@@ -153,7 +153,7 @@ namespace Analytics
             // Remove then Add replaces an existing entry, since Add throws on a duplicate key.
             if (PhoneApplicationService.Current.State.ContainsKey(key))
             {
-                bool removed = PhoneApplicationService.Current.State.Remove(key);
+                PhoneApplicationService.Current.State.Remove(key);
             }
             PhoneApplicationService.Current.State.Add(key, value);
         }

@@ -280,7 +280,7 @@ namespace Analytics
             Jailbroken = reader.ReadSByte();
             Cracked = reader.ReadSByte();
 
-            UserGender = (ZalnoRen.Models.Gender)System.Convert.ToInt16(reader.ReadSByte());
+            UserGender = (ZalnoRen.Models.Gender)reader.ReadSByte();
             if (reader.ReadBoolean())
             {
                 UserBirthdate = reader.ReadTimestamp();
@@ -402,7 +402,7 @@ namespace Analytics
 
         public void AddEventLog(EventLog eventLog)
         {
-            DebugLogger.Log(""+StringTable.ReadString(830) + eventLog.EventName + StringTable.ReadString(867) + (EventLogs.Count + 1));
+            DebugLogger.Log(StringTable.ReadString(830) + eventLog.EventName + StringTable.ReadString(867) + (EventLogs.Count + 1));
 
             //Reset Start Time for all late loaded events
             eventLog.SessionStartTime = StartTime;
@@ -426,7 +426,7 @@ namespace Analytics
             // one that gets closed. If nothing matches, the call does nothing.
             for (int i = EventLogs.Count - 1; i >= 0; i--)
             {
-                if (EventLogs[i].Timed == true && eventName.Equals(EventLogs[i].EventName))
+                if (EventLogs[i].Timed && eventName.Equals(EventLogs[i].EventName))
                 
                 {
                     DebugLogger.Log(StringTable.ReadString(1008));
