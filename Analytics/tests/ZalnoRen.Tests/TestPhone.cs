@@ -29,6 +29,8 @@ namespace ZalnoRen.Tests
         static TestPhone()
         {
             Directory.SetCurrentDirectory(AppContext.BaseDirectory);
+            // Each test run keeps its own isolated storage: both test hosts would share one otherwise.
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", AppContext.BaseDirectory);
             using (var store = IsolatedStorageFile.GetUserStoreForApplication())
             {
                 store.Remove();

@@ -26,6 +26,8 @@ namespace TimeKeeper.Tests
     static Phone()
     {
       Directory.SetCurrentDirectory(AppContext.BaseDirectory);
+      // Each test run keeps its own isolated storage: both test hosts would share one otherwise.
+      Environment.SetEnvironmentVariable("XDG_DATA_HOME", AppContext.BaseDirectory);
       using (var store = IsolatedStorageFile.GetUserStoreForApplication())
         store.Remove();
       Frame = (PhoneApplicationFrame)new App().RootVisual;
