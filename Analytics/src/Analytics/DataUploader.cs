@@ -35,14 +35,14 @@ namespace Analytics
             HttpWebRequest request = WebRequest.Create(url) as HttpWebRequest;
             request.Method = "POST";
             request.ContentType = "application/octet-stream";
-            // The body is written in ReadCallback once the request stream is ready, and the
-            // response is read after that. Nothing runs on the calling thread past this point.
-            request.BeginGetRequestStream(new AsyncCallback(ReadCallback), request);
+            // The body is written in GetRequestStreamCallback once the request stream is ready, and
+            // the response is read after that. Nothing runs on the calling thread past this point.
+            request.BeginGetRequestStream(new AsyncCallback(GetRequestStreamCallback), request);
         }
 
-        private void ReadCallback(IAsyncResult asynchronousResult)
+        private void GetRequestStreamCallback(IAsyncResult asynchronousResult)
         {
-            DebugLogger.Log("ReadCallback");
+            DebugLogger.Log("GetRequestStreamCallback");
             HttpWebRequest request = (HttpWebRequest)asynchronousResult.AsyncState;
             try
             {
