@@ -39,9 +39,6 @@ namespace Analytics
             Value = reader.ReadString();
         }
 
-        #endregion
-        #region IBinarySerializable Members
-
         public void WriteTo(BinaryDataWriter writer)
         {
             writer.Write(Name);
@@ -91,9 +88,6 @@ namespace Analytics
             Longitude = reader.ReadDouble();
             Accuracy = reader.ReadSingle();
         }
-
-        #endregion
-        #region IBinarySerializable Members
 
         public void WriteTo(BinaryDataWriter writer)
         {
@@ -275,9 +269,6 @@ namespace Analytics
             Name = reader.ReadString();
             Count = reader.ReadInt32();
         }
-
-        #endregion
-        #region IBinarySerializable Members
 
         public void WriteTo(BinaryDataWriter writer)
         {
