@@ -26,7 +26,7 @@ namespace Analytics
                 using (XmlReader reader = document.CreateReader())
                 {
                     // get to the first node 
-                    bool found = reader.ReadToDescendant(StringTable.ReadString(1319));
+                    reader.ReadToDescendant(StringTable.ReadString(1319));
 
                     // element exists? 
                     if (!reader.IsStartElement())

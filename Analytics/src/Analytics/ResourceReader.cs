@@ -8,7 +8,7 @@ namespace Analytics
     internal class ResourceReader
     {
         /// <summary>
-        /// Read a resource whose first byte holds flags; when bit 4 is set the
+        /// Read a resource whose first byte holds flags; when flag value 4 is set the
         /// remaining bytes are stored inverted
         /// </summary>
         /// <param name="stream">the resource stream</param>
