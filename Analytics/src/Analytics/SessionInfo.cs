@@ -288,7 +288,7 @@ namespace Analytics
 
             // This list has to be read so the reader moves past it, but nothing loads it back; the
             // individual event logs are what get restored.
-            var eventCounts = reader.ReadList<CountParameter>();
+            reader.ReadList<CountParameter>();
 
             // Each event log is read against the session's start time, so the start timestamp must
             // already be read before this line.

@@ -327,12 +327,12 @@ namespace Analytics
             DebugLogger.Log(StringTable.ReadString(1));
             // The header values are read only to advance the stream; none of them is checked or
             // kept.
-            ushort protocolVersion = reader.ReadUInt16();
-            ushort reservedFlags = reader.ReadUInt16();
-            long reservedLong = reader.ReadInt64();
-            ushort reservedFlagB = reader.ReadUInt16();
-            ushort headerKind = reader.ReadUInt16();
-            ushort recordKind = reader.ReadUInt16();
+            reader.ReadUInt16(); // ProtocolVersion
+            reader.ReadUInt16(); // ReservedFlags
+            reader.ReadInt64(); // ReservedLong
+            reader.ReadUInt16(); // ReservedFlagB
+            reader.ReadUInt16(); // HeaderKind
+            reader.ReadUInt16(); // RecordKind
 
             TimeStamp = reader.ReadTimestamp();
             APIKey = reader.ReadString();
@@ -340,7 +340,7 @@ namespace Analytics
 
             // This value occupies the slot that WriteTo fills with ReservedTrailer, and it is
             // discarded.
-            ushort platform = reader.ReadUInt16();
+            reader.ReadUInt16();
 
             DeviceId = reader.ReadString();
             InitialTimeStamp = reader.ReadTimestamp();
@@ -371,7 +371,7 @@ namespace Analytics
             writer.Write(APIKey);
             writer.Write(AppVersion);
             // Sits between the app version and the device identifier, matching the slot ReadFrom
-            // reads into platform.
+            // reads and discards.
             writer.Write(ReservedTrailer);
             writer.Write(DeviceId);
             writer.WriteTimestamp(InitialTimeStamp);
